@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.Mandate;
+
+public record AccountType(int? TypeId, string Identifier);

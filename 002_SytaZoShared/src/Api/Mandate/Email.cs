@@ -1,0 +1,4 @@
+namespace SytaZo.Shared.Api.Mandate
+{
+    public record Email(string Address, bool IsPrimary);
+}

@@ -1,0 +1,27 @@
+namespace SytaZo.Shared.Api.GiftCard;
+
+public record GoProductLine(
+		decimal DiscountPercentage,
+		IReadOnlyDictionary<string, string> DiscountTitles,
+		decimal TotalPaymentDiscountAmount,
+		decimal TotalPaymentTaxAmount,
+		decimal TotalPaymentAmountWithDiscountNoTax,
+		decimal PaymentDiscountAmount,
+		decimal PaymentTaxAmount,
+		decimal PaymentAmountWithDiscountNoTax,
+		decimal ExchangeRate,
+		decimal TotalPriceDiscountAmount,
+		decimal TotalPriceTaxAmount,
+		decimal TotalPriceWithDiscountNoTax,
+		decimal PriceDiscountAmount,
+		decimal PriceTaxAmount,
+		decimal PriceWithDiscountNoTax,
+		decimal GiftcardValue,
+		string ValueCurrency,
+		decimal Quantity,
+		string ProductId,
+		string StockKeepingUnit,
+		string LineId,
+		string TaxType,
+		decimal TaxRateMultiplier,
+		string Reference);

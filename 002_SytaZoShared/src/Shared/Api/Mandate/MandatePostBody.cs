@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.Mandate;
+
+public record MandatePostBody(Contact Contact, BankAccount BankAccount);

@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.ShortUrl;
+
+public record GenerateShortUrlPost(IEnumerable<ShortUrlTarget> Targets);

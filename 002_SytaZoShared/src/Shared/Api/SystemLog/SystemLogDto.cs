@@ -1,0 +1,5 @@
+namespace SytaZo.Shared.Api.SystemLog;
+
+public record SystemLogDto
+{
+}

@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.TokenGenerator;
+
+public record TokenValidationResult(string Token, bool IsValid);

@@ -1,0 +1,7 @@
+using System;
+
+namespace SytaZo.Shared.Api.GiftCard;
+
+public class GiftCardDeliveryWebhookBody(string ProductId, string OrderId, string DeliveryId, decimal AmountInDecimal, string CurrencyCode, DateTime CreatedAt, DateTime ExpiresAt, string? GiftcardUri, string? Pin)
+{
+}

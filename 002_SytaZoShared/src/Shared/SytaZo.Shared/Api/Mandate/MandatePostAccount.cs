@@ -1,0 +1,2 @@
+namespace SytaZo.Shared.Api.Mandate;
+public record Receiver(string CustomerNumber, string AccountNumber, string AccountType);

@@ -1,0 +1,5 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace SytaZo.Shared.Api.Mandate;
+
+public record MandatePostResponse(int ContactId, string MandateId);

@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.General;
+
+public record GenericSingleResponse<T>(T? Value);

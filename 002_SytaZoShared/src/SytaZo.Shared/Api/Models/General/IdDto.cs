@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.General;
+
+public record IdDto(int Id, Uri? ResourceUrl);

@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.General;
+
+public record IdentifierDto(string Identifier, Uri? ResourceUrl);

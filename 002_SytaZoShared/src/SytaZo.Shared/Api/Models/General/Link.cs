@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.General;
+
+public record Link(string Identifier, Uri Url);

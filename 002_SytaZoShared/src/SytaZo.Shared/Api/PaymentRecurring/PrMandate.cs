@@ -1,0 +1,4 @@
+using SytaZo.Shared.Api.Mandate;
+
+namespace SytaZo.Shared.Api.PaymentRecurring;
+public record PrMandate(string Id, MandatePostBody NewMandate);

@@ -1,0 +1,6 @@
+namespace SytaZo.Shared.Api.Security;
+
+public record ResetPasswordLinkPost(string UserName, string EmailAddress)
+{
+    
+}

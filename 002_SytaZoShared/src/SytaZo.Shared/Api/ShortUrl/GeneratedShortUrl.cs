@@ -1,0 +1,10 @@
+using System;
+
+namespace SytaZo.Shared.Api.ShortUrl
+{
+    public record GeneratedShortUrl(
+        string Id,
+        Uri ShortUri,
+        bool HasError,
+        string ErrorDetails);
+}

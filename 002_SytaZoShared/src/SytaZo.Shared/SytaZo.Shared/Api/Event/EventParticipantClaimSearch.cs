@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.Event;
+
+public record EventParticipantClaimSearch(IEnumerable<int>? ContactIds = null);

@@ -1,0 +1,6 @@
+namespace SytaZo.Shared.Api.GiftCard;
+
+public record GoDeliveryMethod(
+    GoGiftDeliveryMethod DeliveryMethod,
+    GoInventory Inventory
+);

@@ -1,0 +1,6 @@
+namespace SytaZo.Shared.Api.GiftCard;
+
+public record GoInventory(
+    string Id,
+    IReadOnlyList<GoInventoryEntry> InventoryEntries
+);
