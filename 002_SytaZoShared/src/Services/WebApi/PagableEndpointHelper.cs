@@ -9,14 +9,14 @@ namespace SytaZo.Shared.Services.WebApi;
 /// "Iterator pattern" for pagable endpoint.Converts a paginated API endpoint into an IAsyncEnumerable.
 /// Implements an iterator to handle pagination and token expiration automatically.
 /// </summary>
-internal class PagableEndpointHelper
+internal static class PagableEndpointHelper
 {
 
     /// <summary>
     /// Returns all paginated content from a certain url
     /// </summary>
     public static async IAsyncEnumerable<Result<PaginatedResponse<T>>> PageResultAsync<T>(
-        WebApiService webApiService, HttpClient httpClient, string url, int page, int pageSize, 
+        this WebApiService webApiService, HttpClient httpClient, string url, int page, int pageSize, 
         bool tryRefresh = true, CancellationToken cancellationToken = default)
     {
         // The next-page URL - null on the first pass
@@ -74,7 +74,7 @@ internal class PagableEndpointHelper
     /// Returns all paginated content from a certain POST url
     /// </summary>
     public static async IAsyncEnumerable<Result<PaginatedResponse<T>>> PageResultByPostAsync<T>(
-        WebApiService webApiService, HttpClient httpClient, string url, int page, int pageSize, HttpContent content, 
+        this WebApiService webApiService, HttpClient httpClient, string url, int page, int pageSize, HttpContent content, 
         bool tryRefresh = true, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         // The next-page URL - null on the first pass

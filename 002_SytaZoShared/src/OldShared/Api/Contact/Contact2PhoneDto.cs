@@ -4,7 +4,6 @@ using SytaZo.Shared.Api.Email;
 using SytaZo.Shared.Api.Group;
 using SytaZo.Shared.Api.Phone;
 using SytaZo.Shared.Api.Role;
-using SytaZo.Shared.Api.Status;
 
 namespace SytaZo.Shared.Api.Contact;
 

@@ -2,7 +2,6 @@ using Bonigi.Common;
 using MudBlazor;
 using SytaZo.Shared.Api.Activity;
 using SytaZo.Shared.Api.User;
-using SytaZo.Shared.Api.CoreData;
 using System.Resources;
 using System.Net.Http.Json;
 using System.Timers;

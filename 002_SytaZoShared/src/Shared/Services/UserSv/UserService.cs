@@ -2,9 +2,7 @@ using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Caching.Memory;
 using SytaZo.Shared.Api.Activity;
-using SytaZo.Shared.Api.CoreData;
 using SytaZo.Shared.Api.Function;
-using SytaZo.Shared.Api.Object;
 using SytaZo.Shared.Api.User;
 using SytaZo.Shared.Api.Contact;
 using SytaZo.Shared.Api;
@@ -96,11 +94,11 @@ namespace SytaZo.Shared.Services.UserSv
 
             
             if (isBriveDorFullyrunning) {
-                _navigationManager.NavigateTo("/nav?_u=/Account/LogOut", validateProtocol: false, replace: false);
+                _navigationManager.NavigateTo("/nav?_u=/Account/LogOut", replace: false);
             } else {
                 await  _cookieService.DeleteCookieAsync("token");
                 await _cookieService.DeleteCookieAsync("token/refresh");
-                _navigationManager.NavigateTo("/loginnew", validateProtocol: false, replace: false);
+                _navigationManager.NavigateTo("/loginnew", replace: false);
             }
         }
         

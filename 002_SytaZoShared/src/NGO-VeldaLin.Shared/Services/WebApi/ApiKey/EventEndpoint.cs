@@ -1,7 +1,7 @@
 using SytaZo.Shared.Api.Event;
 using SytaZo.Shared.Api.General;
 using SytaZo.Shared.Api.Pagination;
-using Renbevex.Common;
+using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using System.Net;
 using System.Net.Http;

@@ -5,7 +5,7 @@ using SytaZo.Shared.Api.SettingRow;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
-using Result = Bonigi.Common.Result;
+using Bonigi.Common;
 
 namespace SytaZo.Shared.Services.WebApi.Role
 {

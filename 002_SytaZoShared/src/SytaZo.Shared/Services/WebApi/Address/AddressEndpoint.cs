@@ -34,7 +34,7 @@ namespace SytaZo.Shared.Services.WebApi.Address
             if (string.IsNullOrWhiteSpace(payload.City) || string.IsNullOrWhiteSpace(payload.Address2) || string.IsNullOrWhiteSpace(payload.PostalCode) || string.IsNullOrWhiteSpace(payload.CountryCode))
             {
                 var error = "Following parameters must have a value 'City', 'Address2', 'PostalCode', 'CountryCode'";
-                return new Result<IdDto>(false, new IdDto(-1), error, System.Net.HttpStatusCode.BadRequest);
+                return new Result<IdDto>(false, new IdDto(-1, null), error, System.Net.HttpStatusCode.BadRequest);
             }
             await _webApiService.RefreshIfNessesaryAsync();
             var stringContent = new StringContent(JsonSerializer.Serialize(payload, _serializerOptions), Encoding.UTF8, "application/json");

@@ -1,4 +1,4 @@
-using Renbevex.Common;
+using Bonigi.Common;
 
 using Microsoft.AspNetCore.Components;
 
@@ -83,7 +83,7 @@ namespace SytaZo.Shared.Services.WebApi.Contact
                        Encoding.UTF8,
                        "application/json");
 
-            await foreach (var response in PagableEndpointHelper.PageResultByPostAsync<ContactDto>(_webApiService, _httpClient, "api/v1/contact/search", page, pageSize, content, cacheResult: true))
+            await foreach (var response in PagableEndpointHelper.PageResultByPostAsync<ContactDto>(_webApiService, _httpClient, "api/v1/contact/search", page, pageSize, content, tryRefresh: true))
             {
                 yield return response;
             }
@@ -106,7 +106,7 @@ namespace SytaZo.Shared.Services.WebApi.Contact
             QueryParameterHelper.AddQueryParameter(queryBuilder, nameof(groupId), groupId.ToString());
             QueryParameterHelper.AddQueryParameter(queryBuilder, nameof(roleId), roleId?.ToString());
 
-            await foreach (var response in PagableEndpointHelper.PageResultAsync<GenericFieldValue2ContactDto>(_webApiService, _httpClient, $"api/v1/contact/{contactId}{queryBuilder}", page, pageSize, cacheResult: true))
+            await foreach (var response in PagableEndpointHelper.PageResultAsync<GenericFieldValue2ContactDto>(_webApiService, _httpClient, $"api/v1/contact/{contactId}{queryBuilder}", page, pageSize, tryRefresh: true))
             {
                 yield return response;
             }

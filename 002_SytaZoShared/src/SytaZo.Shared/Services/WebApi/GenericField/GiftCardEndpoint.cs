@@ -1,4 +1,4 @@
-using Renbevex.Common;
+using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using SytaZo.Shared.Api;
 using SytaZo.Shared.Api.General;

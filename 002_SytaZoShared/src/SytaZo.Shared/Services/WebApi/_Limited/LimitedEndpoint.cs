@@ -1,4 +1,4 @@
-using Renbevex.Common;
+using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Caching.Memory;
 using SytaZo.Shared.Api;

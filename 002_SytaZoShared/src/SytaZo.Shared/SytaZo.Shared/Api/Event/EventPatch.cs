@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using SytaZo.Shared.Util;
 
 namespace SytaZo.Shared.Api.Event;
 

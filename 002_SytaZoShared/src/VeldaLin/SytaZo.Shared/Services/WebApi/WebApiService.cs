@@ -74,7 +74,7 @@ public class WebApiService
 
     public WebApiService(IHttpClientFactory httpClientFactory, NavigationManager navigationmanager, ICookieService cookieService)
     {
-        _httpClient = httpClientFactory.CreateClient("WebApi");
+        _httpClient = httpClientFactory.CreateClient("WebAPI");
         _limitedHttpClient = httpClientFactory.CreateClient("LimitedWebAPI");
         _navigationmanager = navigationmanager;
         _httpClient.BaseAddress = new Uri(_navigationmanager.BaseUri);

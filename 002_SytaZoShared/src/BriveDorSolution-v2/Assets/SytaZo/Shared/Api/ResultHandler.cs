@@ -11,7 +11,7 @@ using Bonigi.Common;
 /// <summary>
 /// Turns http responses from the api into results
 /// </summary>
-internal class ResultHandler
+internal static class ResultHandler
 {
 
     #region Public
@@ -19,7 +19,7 @@ internal class ResultHandler
     /// <summary>
     /// Handles the result of an http response from the api
     /// </summary>
-    public static async Task<Result<T>> HandleResultAsync<T>(HttpResponseMessage response, T itemIfUnsuccsesful, string? descriptionIfUnsuccessful = null, CancellationToken cancellationToken = default)
+    public static async Task<Result<T>> HandleResultAsync<T>(this HttpResponseMessage response, T itemIfUnsuccsesful = default!, string? descriptionIfUnsuccessful = null, CancellationToken cancellationToken = default)
     {
         if (!response.IsSuccessStatusCode)
             return ErrorResult(response.IsSuccessStatusCode, response.StatusCode, descriptionIfUnsuccessful ?? await response.Content.ReadAsStringAsync().ConfigureAwait(false),itemIfUnsuccsesful);

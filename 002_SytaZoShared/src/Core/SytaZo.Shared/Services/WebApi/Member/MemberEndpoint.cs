@@ -77,7 +77,7 @@ namespace SytaZo.Shared.Services.WebApi.Member
                 "api/v1/member/search",
                 page: page,
                 pageSize: pageSize,
-                body: new System.Net.Http.StringContent(System.Text.Json.JsonSerializer.Serialize(postBody, _serializerOptions), Encoding.UTF8, "application/json"),
+                content: new System.Net.Http.StringContent(System.Text.Json.JsonSerializer.Serialize(postBody, _serializerOptions), Encoding.UTF8, "application/json"),
                 true,
                 cancellationToken: cancellationToken))
             {

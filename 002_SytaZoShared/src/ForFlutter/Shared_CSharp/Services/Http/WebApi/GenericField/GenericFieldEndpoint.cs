@@ -1,6 +1,6 @@
 using System.Text;
 using System.Text.Json;
-using Renbevex.Common;
+using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using SytaZo.Shared.Api.GenericField;
 using SytaZo.Shared.Api.Pagination;

@@ -1,0 +1,3 @@
+namespace Bonigi.Common;
+
+public interface ITokenRule;

@@ -1,0 +1,6 @@
+namespace Bonigi.Common;
+
+public enum SyslogLevel
+{
+    Critical
+}

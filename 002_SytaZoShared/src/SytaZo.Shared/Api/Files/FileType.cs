@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.Files;
+
+public enum FileType;

@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.PaymentRecurring;
+
+public enum PaymentInterval;

@@ -1,0 +1,8 @@
+namespace SytaZo.Shared.Api.Setup
+{
+    public enum DNSStatus
+    {
+        Missing,
+        Ok
+    }
+}

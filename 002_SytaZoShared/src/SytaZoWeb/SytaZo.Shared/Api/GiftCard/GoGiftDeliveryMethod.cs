@@ -1,0 +1,3 @@
+namespace SytaZo.Shared.Api.GiftCard;
+
+public enum GoGiftDeliveryMethod;
