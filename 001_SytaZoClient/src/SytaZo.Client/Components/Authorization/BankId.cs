@@ -238,7 +238,7 @@ public class BankId : ComponentBase, IDisposable
         bool continuePolling = true;
         while (continuePolling && await _pollTimer.WaitForNextTickAsync())
         {
-            _currentQrCodeImage = _qrCodeDatas[qrIndex];
+            _currentQrCodeImage = _qrCodeDatas[qrIndex % _qrCodeDatas.Count];
             if (qrIndex % 2 == 0) // only poll every other second
             {
                 continuePolling = await PollAsync();

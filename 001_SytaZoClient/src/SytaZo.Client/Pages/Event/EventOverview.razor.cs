@@ -1,4 +1,4 @@
-using Renbevex.Common;
+using Bonigi.Common;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using SytaZo.Shared.Api.Event;
@@ -72,7 +72,7 @@ public partial class EventOverview : ComponentBase
 
         var roleIdList = roles.Select(a => a.RoleId).ToHashSet();
 
-        var pagedRoles = await _webApiService.Role.ListTypesAsync(roleleTypes: roleIdList).GetPageAsync();
+        var pagedRoles = await _webApiService.Role.ListTypesAsync(roleIds: roleIdList).GetPageAsync();
 
         _roleModels = new();
         foreach (RoleDto item in pagedRoles.Items.OrderBy(a => a.TranslatedName))
@@ -121,7 +121,7 @@ public partial class EventOverview : ComponentBase
         }
         
         int[] roleIdListArray = roles.Select(a => a.RoleId).ToArray();
-        var pagedRange = await _webApiService.PriceRange.ListPriceRangesAsync(roleleTypes: roleIdListArray, events: [Group.Id] ).GetPageAsync();
+        var pagedRange = await _webApiService.PriceRange.ListPriceRangesAsync(roleIds: roleIdListArray, groupIds: [Group.Id] ).GetPageAsync();
 
         _priceRangeModels = new();
         foreach (PriceRangeDto item in pagedRange.Items.OrderBy(a => a.TranslatedName))

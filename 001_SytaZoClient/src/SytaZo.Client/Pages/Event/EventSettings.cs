@@ -22,7 +22,7 @@ using SytaZo.Shared.Services.WebApi;
 using SytaZo.Shared.Validators;
 using SkiaSharp;
 using SkiaSharp.QrCode;
-using Renbevex.Common;
+using Bonigi.Common;
 using FluentValidation;
 
 namespace SytaZo.Client.Pages.Event;
@@ -542,7 +542,7 @@ public class EventSettings : ComponentBase
                     }
                     else
                     {
-                        RenderDisplay(item, 2, "Startdatum och tid", _eventSettingModel.StartDate?.AsRenbevexDateTimeFormat() ?? "");
+                        RenderDisplay(item, 2, "Startdatum och tid", _eventSettingModel.StartDate?.AsBonigiDateTimeFormat() ?? "");
                     }
                 });
                 RenderItem(grid, 1, false, item =>
@@ -556,7 +556,7 @@ public class EventSettings : ComponentBase
                     }
                     else
                     {
-                        RenderDisplay(item, 2, "Slutdatum och tid", _eventSettingModel.EndDate?.AsRenbevexDateTimeFormat() ?? "");
+                        RenderDisplay(item, 2, "Slutdatum och tid", _eventSettingModel.EndDate?.AsBonigiDateTimeFormat() ?? "");
                     }
                 });
                 RenderItem(grid, 2, false, item =>
@@ -565,7 +565,7 @@ public class EventSettings : ComponentBase
                         RenderDatePicker(item, 0, "Sista betaldag", DateTime.Now.AddDays(-1), null, "Sista betaldag saknas!",
                             _eventSettingModel.LastPaymentDate, value => _eventSettingModel.LastPaymentDate = value);
                     else
-                        RenderDisplay(item, 1, "Sista betaldag", _eventSettingModel.LastPaymentDate?.AsRenbevexDateOnlyFormat() ?? "");
+                        RenderDisplay(item, 1, "Sista betaldag", _eventSettingModel.LastPaymentDate?.AsBonigiDateOnlyFormat() ?? "");
                 });
                 RenderItem(grid, 3, false, item =>
                 {
@@ -612,7 +612,7 @@ public class EventSettings : ComponentBase
                         RenderDatePicker(item, 0, "Publicerad från", _eventSettingModel.StartDate?.AddDays(-1), _eventSettingModel.EndDate, null,
                             _eventSettingModel.PublishedFrom, value => _eventSettingModel.PublishedFrom = value);
                     else if (_eventSettingModel.IsPublished && _eventSettingModel.PublishedFrom.HasValue)
-                        RenderDisplay(item, 1, "Publicerad från", _eventSettingModel.PublishedFrom?.AsRenbevexDateOnlyFormat());
+                        RenderDisplay(item, 1, "Publicerad från", _eventSettingModel.PublishedFrom?.AsBonigiDateOnlyFormat());
                 });
                 RenderItem(grid, 7, false, item =>
                 {
@@ -620,7 +620,7 @@ public class EventSettings : ComponentBase
                         RenderDatePicker(item, 0, "Publicerad till", DateTime.Now.AddDays(-1), _eventSettingModel.EndDate, null,
                             _eventSettingModel.PublishedTo, value => _eventSettingModel.PublishedTo = value);
                     else if (_eventSettingModel.IsPublished && _eventSettingModel.PublishedTo.HasValue)
-                        RenderDisplay(item, 1, "Publicerad till", _eventSettingModel.PublishedTo?.AsRenbevexDateOnlyFormat());
+                        RenderDisplay(item, 1, "Publicerad till", _eventSettingModel.PublishedTo?.AsBonigiDateOnlyFormat());
                 });
             });
 

@@ -21,7 +21,7 @@ namespace SytaZo.Shared.Services.WebApi.Reports
 
         private readonly JsonSerializerOptions _serializerOptions;
 
-        public async Task<Result<IList<EventSummaryDto>>> GetEventSummaryAsync(IEnumerable<int> eventIds, IEnumerable<int> roleTypeIds, IEnumerable<string> roleTypeIdentifiers, IEnumerable<int> roleIds, IEnumerable<int> priceRangeIds)
+        public async Task<Result<IList<EventSummaryDto>>> GetEventSummaryAsync(IEnumerable<int> eventIds, IEnumerable<int>? roleTypeIds = null, IEnumerable<string>? roleTypeIdentifiers = null, IEnumerable<int>? roleIds = null, IEnumerable<int>? priceRangeIds = null)
         {
             if(eventIds == null || eventIds.Count() == 0)
             {
@@ -40,7 +40,7 @@ namespace SytaZo.Shared.Services.WebApi.Reports
             return await ResultHandler.HandleResultAsync<IList<EventSummaryDto>>(await _httpClient.GetAsync($"api/v1/report/event/summary{queryParams}"), new List<EventSummaryDto>());
         }
 
-        public async Task<Result<EventStatisticsDto>> GetEventDailyStatisticsAsync(int eventId, IEnumerable<int> roleTypeIds, IEnumerable<string> roleTypeIdentifiers, IEnumerable<int> roleIds)
+        public async Task<Result<EventStatisticsDto>> GetEventDailyStatisticsAsync(int eventId, IEnumerable<int>? roleTypeIds = null, IEnumerable<string>? roleTypeIdentifiers = null, IEnumerable<int>? roleIds = null)
         {
             if (eventId <= 0)
             {

@@ -35,11 +35,11 @@ public class RoleEndpoint
     }
 
     public async IAsyncEnumerable<Result<PaginatedResponse<RoleDto>>> ListTypesAsync(
-        IEnumerable<int>? roleIds,
-        IEnumerable<int>? typeIds,
-        IEnumerable<int>? groupIds,
-        IEnumerable<string>? identifiers,
-        IEnumerable<string>? typeIdentifiers,
+        IEnumerable<int>? roleIds = null,
+        IEnumerable<int>? typeIds = null,
+        IEnumerable<int>? groupIds = null,
+        IEnumerable<string>? identifiers = null,
+        IEnumerable<string>? typeIdentifiers = null,
         int page = 0,
         int pageSize = 100)
     {

@@ -99,9 +99,9 @@ namespace SytaZo.Shared.Services.WebApi.Types
         /// <param name="identifiers">list of Identifiers</param>
         /// <param name="typeName">Type name</param>
         public async IAsyncEnumerable<Result<PaginatedResponse<TypeDto>>> ListTypesAsync(
-            int[] typeIds,
-            string[] identifiers,
-            string? typeName,
+            int[]? typeIds = null,
+            string[]? identifiers = null,
+            string? typeName = null,
             int page = 0,
             int pageSize = 100)
         {

@@ -1,0 +1,73 @@
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
+using SytaZo.Shared.ClientDependencyInjection;
+using SytaZo.Shared.Services.WebApi;
+
+namespace SytaZo.Tests;
+
+/// <summary>
+/// Emulates the browser's document.cookie for the eval calls CookieService makes; other calls answer default.
+/// </summary>
+public sealed class CookieJar : IJSRuntime
+{
+    public Dictionary<string, string> Cookies { get; } = new();
+
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
+        InvokeAsync<TValue>(identifier, CancellationToken.None, args);
+
+    public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object?[]? args)
+    {
+        if (identifier != "eval" || args?[0] is not string js)
+            return ValueTask.FromResult<TValue>(default!);
+        if (js == "document.cookie")
+            return ValueTask.FromResult((TValue)(object)string.Join("; ", Cookies.Select(c => $"{c.Key}={c.Value}")));
+
+        var cookie = Regex.Unescape(js[("document.cookie = \"".Length)..^1]);
+        var pair = cookie.Split(';')[0];
+        var key = pair[..pair.IndexOf('=')];
+        if (cookie.Contains("max-age=0"))
+            Cookies.Remove(key);
+        else
+            Cookies[key] = pair[(pair.IndexOf('=') + 1)..];
+        return ValueTask.FromResult<TValue>(default!);
+    }
+}
+
+/// <summary>
+/// Answers every request with what the test gives and keeps the requests it saw.
+/// </summary>
+public sealed class RecordingHandler(Func<HttpRequestMessage, HttpResponseMessage> respond) : HttpMessageHandler
+{
+    public List<(HttpMethod Method, string Url, string? Body)> Requests { get; } = new();
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        Requests.Add((request.Method, request.RequestUri!.PathAndQuery, request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken)));
+        return respond(request);
+    }
+
+    public static HttpResponseMessage Json(string json, HttpStatusCode status = HttpStatusCode.OK) =>
+        new(status) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+}
+
+public static class TestServices
+{
+    /// <summary>
+    /// Registers the client's services as the program does, with both named http clients sent through the given handler.
+    /// </summary>
+    public static CookieJar AddClientServices(this BunitContext context, HttpMessageHandler handler)
+    {
+        var jar = new CookieJar();
+        context.Services.AddClientDependencies();
+        context.Services.AddSingleton<IJSRuntime>(jar);
+        context.Services.AddHttpClient("WebAPI").ConfigurePrimaryHttpMessageHandler(() => handler);
+        context.Services.AddHttpClient("LimitedWebAPI").ConfigurePrimaryHttpMessageHandler(() => handler);
+        return jar;
+    }
+
+    public static WebApiService WebApi(this BunitContext context) => context.Services.GetRequiredService<WebApiService>();
+}
