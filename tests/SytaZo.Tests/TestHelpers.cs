@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Bunit;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using SytaZo.Shared.ClientDependencyInjection;
@@ -70,4 +71,30 @@ public static class TestServices
     }
 
     public static WebApiService WebApi(this BunitContext context) => context.Services.GetRequiredService<WebApiService>();
+}
+
+/// <summary>
+/// A bunit context whose services are the client's own, talking to the stand-in server running in-process.
+/// </summary>
+public abstract class ServerContext : BunitContext
+{
+    protected WebApplicationFactory<SytaZo.Server.Store> Server { get; } = new();
+    protected CookieJar Cookies { get; }
+    protected WebApiService Api => this.WebApi();
+    protected SytaZo.Server.Store Data => Server.Services.GetRequiredService<SytaZo.Server.Store>();
+
+    protected ServerContext()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Cookies = this.AddClientServices(Server.Server.CreateHandler());
+    }
+
+    protected async Task SignInAsync(string userName = "admin", string password = "Admin123!") =>
+        Assert.True((await Api.AuthBasic.LoginAsync(userName, password)).Success);
+
+    protected override async ValueTask DisposeAsyncCore()
+    {
+        await base.DisposeAsyncCore();
+        await Server.DisposeAsync();
+    }
 }
