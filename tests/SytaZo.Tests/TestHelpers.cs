@@ -76,7 +76,7 @@ public static class TestServices
 /// <summary>
 /// A bunit context whose services are the client's own, talking to the stand-in server running in-process.
 /// </summary>
-public abstract class ServerContext : BunitContext
+public abstract class ServerContext : BunitContext, IAsyncLifetime
 {
     protected WebApplicationFactory<SytaZo.Server.Store> Server { get; } = new();
     protected CookieJar Cookies { get; }
@@ -89,8 +89,23 @@ public abstract class ServerContext : BunitContext
         Cookies = this.AddClientServices(Server.Server.CreateHandler());
     }
 
+    /// <summary>
+    /// Renders MudBlazor's popover and dialog providers, which selects, tooltips and dialogs need; open dialogs show in its markup.
+    /// </summary>
+    protected IRenderedComponent<Bunit.Rendering.ContainerFragment> RenderMudProviders() => Render(b =>
+    {
+        b.OpenComponent<MudBlazor.MudPopoverProvider>(0);
+        b.CloseComponent();
+        b.OpenComponent<MudBlazor.MudDialogProvider>(1);
+        b.CloseComponent();
+    });
+
     protected async Task SignInAsync(string userName = "admin", string password = "Admin123!") =>
         Assert.True((await Api.AuthBasic.LoginAsync(userName, password)).Success);
+
+    // MudBlazor's popover service only disposes asynchronously, so xunit disposes the context this way.
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
 
     protected override async ValueTask DisposeAsyncCore()
     {

@@ -398,13 +398,13 @@ public class EventSettings : ComponentBase
         builder.AddAttribute(1, "ChildContent", (RenderFragment)(title => title.AddContent(0, "Event - Inställningar")));
         builder.CloseComponent();
 
-        RenderCard(builder, 2, "Beskrivning", FormEnum.Description, RenderDescriptionForm, () => Save(FormDescription, _descriptionModel));
-        RenderCard(builder, 3, "Gruppinställningar", FormEnum.GroupSettings, RenderGroupSettingsForm, () => Save(FormGroupSettings, _groupSettingModel));
-        RenderCard(builder, 4, "Eventinställningar", FormEnum.EventSettings, RenderEventSettingsForm, () => Save(FormEventSettings, _eventSettingModel));
-        RenderCard(builder, 5, "Anmälningsvillkor", FormEnum.RegistrationTerms, RenderRegistrationTermsForm, () => Save(FormRegistrationTerms, _registrationTermsModel));
+        RenderCard(builder, 2, "Beskrivning", FormEnum.Description, RenderDescriptionForm, () => Save(FormDescription, _descriptionModel), _descriptionErrorText);
+        RenderCard(builder, 3, "Gruppinställningar", FormEnum.GroupSettings, RenderGroupSettingsForm, () => Save(FormGroupSettings, _groupSettingModel), _groupSettingErrorText);
+        RenderCard(builder, 4, "Eventinställningar", FormEnum.EventSettings, RenderEventSettingsForm, () => Save(FormEventSettings, _eventSettingModel), _eventSettingErrorText);
+        RenderCard(builder, 5, "Anmälningsvillkor", FormEnum.RegistrationTerms, RenderRegistrationTermsForm, () => Save(FormRegistrationTerms, _registrationTermsModel), _registrationTermsErrorText);
     }
 
-    private void RenderCard(RenderTreeBuilder builder, int sequence, string title, FormEnum form, RenderFragment content, Func<Task> save)
+    private void RenderCard(RenderTreeBuilder builder, int sequence, string title, FormEnum form, RenderFragment content, Func<Task> save, string errorText)
     {
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudCard>(0);
@@ -465,6 +465,15 @@ public class EventSettings : ComponentBase
                     actions.CloseComponent();
                 }));
                 card.CloseComponent();
+
+                if (!string.IsNullOrEmpty(errorText))
+                {
+                    card.OpenComponent<MudAlert>(7);
+                    card.AddComponentParameter(8, "Severity", MudBlazor.Severity.Error);
+                    card.AddComponentParameter(9, "Class", "ma-4");
+                    card.AddAttribute(10, "ChildContent", (RenderFragment)(text => text.AddContent(0, errorText)));
+                    card.CloseComponent();
+                }
             }
         }));
         builder.CloseComponent();

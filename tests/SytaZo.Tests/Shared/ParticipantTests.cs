@@ -1,0 +1,43 @@
+using System.Net;
+using SytaZo.Shared.Api.General;
+using SytaZo.Shared.Api.Participant;
+using SytaZo.Shared.Extensions;
+
+namespace SytaZo.Tests.Shared;
+
+public class ParticipantTests : ServerContext
+{
+    [Fact]
+    public async Task ForEvent_FiltersByRoleTypeAndConfirmation_OrderedByFirstName()
+    {
+        await SignInAsync();
+
+        var page = await Api.Participant.GetParticipantsForEventAsync(1, roleTypeId: 10, isConfirmed: false).GetPageAsync();
+
+        Assert.Equal([("Ida", "Deltagare"), ("Olivia", "Deltagare")], page.Items.Select(p => (p.FirstName, p.RoleName)));
+        Assert.Equal(14, (await Api.Participant.GetParticipantsForEventAsync(1, pageSize: 1).GetPageAsync()).TotalCount);
+    }
+
+    [Fact]
+    public async Task AddedLog_IsListedForTheContactAndRole()
+    {
+        await SignInAsync();
+        MultipleChoiceIdentifier<object> ById(int id) => new(id, null, null, null, null!);
+
+        var added = await Api.Participant.AddLogAsync(new ParticipantLogAddPost(4, new(1, null, null), ById(1), ById(5),
+            new(null, "log_cancelled", null, null, null!), new DateTime(2026, 7, 11, 9, 0, 0, DateTimeKind.Utc), null, true));
+
+        var logs = (await Api.Participant.GetParticipantLogsAsync(4, 1, null).GetPageAsync()).Items;
+        Assert.Equal((int.Parse(added.Item!.Value), "log_cancelled", "Avanmäld"), (logs[^1].Id, logs[^1].TypeIdentifier, logs[^1].TranslatedText));
+        Assert.Equal(4, logs.Count);
+    }
+
+    [Fact]
+    public async Task ArgumentChecks_FailWithoutCallingTheServer()
+    {
+        Assert.Equal(HttpStatusCode.BadRequest, (await Api.Participant.GetParticipantsForEventAsync(0).FirstAsync()).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Api.Participant.GetParticipantLogsAsync(null, null, null).FirstAsync()).StatusCode);
+        var log = await Api.Participant.AddLogAsync(new ParticipantLogAddPost(0, null!, null!, null!, null!, null, null, false));
+        Assert.Equal("ContactId cannot be < 1", log.Description);
+    }
+}
