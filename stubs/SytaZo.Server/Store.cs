@@ -207,6 +207,10 @@ public class Store
     {
         TimeZoneInfo tz;
         try { tz = TimeZoneInfo.FindSystemTimeZoneById(u.TimeZoneId); } catch (TimeZoneNotFoundException) { tz = TimeZoneInfo.Utc; }
+        // A Unix zone's own rules do not come back through FromSerializedString (dotnet/runtime#19794): send its current rule for all years.
+        var rule = tz.GetAdjustmentRules().LastOrDefault(r => r.DateEnd == DateTime.MaxValue.Date);
+        tz = TimeZoneInfo.CreateCustomTimeZone(tz.Id, tz.BaseUtcOffset, tz.DisplayName, tz.StandardName, tz.DaylightName, rule is null ? [] :
+            [TimeZoneInfo.AdjustmentRule.CreateAdjustmentRule(DateTime.MinValue.Date, DateTime.MaxValue.Date, rule.DaylightDelta, rule.DaylightTransitionStart, rule.DaylightTransitionEnd)]);
         return new(u.Id, u.UserName, D.Client.Id, u.Email, u.Created, u.LastLogin, null, 0, u.IsLocked, u.IsActive, Guid(3, u.Id), u.ContactId, u.CultureCode,
             true, u.Created, null, null, D.Client.Domain, D.Client.ShortName, D.Client.Subdomain, u.TimeZoneId, tz.ToSerializedString());
     }

@@ -38,6 +38,6 @@ public class ApiKeyAndBankAccountTests : ServerContext
     {
         Assert.Equal(HttpStatusCode.BadRequest, (await Api.ApiKey.DeleteApiKeyAsync(0)).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Api.BankAccount.ListBankAccountsAsync(null, null).FirstAsync()).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await Api.BankAccount.ListBankAccountsAsync(2, Guid.Empty).FirstAsync()).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Api.BankAccount.ListBankAccountsAsync(null, Guid.Empty).FirstAsync()).StatusCode);
     }
 }

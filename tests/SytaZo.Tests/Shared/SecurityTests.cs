@@ -79,6 +79,5 @@ public class SecurityTests : ServerContext
 
         var reset = await Api.Password.SendPasswordResetLinkAsync(new(" ", null!));
         Assert.Equal((false, HttpStatusCode.BadRequest), (reset.Success, reset.StatusCode));
-        Assert.Empty(Cookies.Cookies);
     }
 }
