@@ -85,6 +85,8 @@ public abstract class ServerContext : BunitContext, IAsyncLifetime
 
     protected ServerContext()
     {
+        // Client pages wait on the server and re-render many times; the default second is short when the suite runs in parallel.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
         JSInterop.Mode = JSRuntimeMode.Loose;
         Cookies = this.AddClientServices(Server.Server.CreateHandler());
     }

@@ -1,8 +1,10 @@
 using Bunit;
+using Bunit.Rendering;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using SytaZo.Client.Pages.Event;
+using SytaZo.Client.Pages.Event.Dialog;
 
 namespace SytaZo.Tests.Client;
 
@@ -12,30 +14,46 @@ namespace SytaZo.Tests.Client;
 public class EventListTests : ServerContext
 {
     private NavigationManager Navigation => Services.GetRequiredService<NavigationManager>();
-
-    private IRenderedComponent<Bunit.Rendering.ContainerFragment> _providers = null!;
+    private IRenderedComponent<ContainerFragment> _providers = null!;
 
     private async Task<IRenderedComponent<EventList>> ListAsync()
     {
         _providers = RenderMudProviders();
         await SignInAsync();
         var list = Render<EventList>();
-        list.WaitForAssertion(() => Assert.Equal(8, Rows(list).Count), TimeSpan.FromSeconds(5));
+        list.WaitForAssertion(() => Assert.Equal(Math.Min(25, Data.D.Events.Count), Rows(list).Count));
         return list;
     }
 
     private static List<string[]> Rows(IRenderedComponent<EventList> list) =>
         list.FindAll("tbody tr.mud-table-row").Select(r => r.QuerySelectorAll("td").Select(c => c.TextContent.Trim()).ToArray()).ToList();
 
+    /// <summary>Fills the open copy dialog as a user does and presses Kopiera.</summary>
+    private async Task CopyAsync(string name, string? parent, DateTime startDate)
+    {
+        var dialog = _providers;
+        dialog.WaitForAssertion(() => Assert.EndsWith("-kopia", dialog.Find(".mud-dialog input").GetAttribute("value")));
+        dialog.Find(".mud-dialog input").Input(name);
+        if (parent != null)
+        {
+            dialog.Find(".mud-dialog .mud-input-control.mud-select").Click();
+            dialog.WaitForElement(".mud-popover-open .mud-list-item");
+            dialog.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains(parent)).Click();
+        }
+        var picker = dialog.FindComponent<MudDatePicker>();
+        await picker.InvokeAsync(() => picker.Instance.GoToDate(startDate, true));
+        dialog.FindAll(".mud-dialog button").Single(b => b.TextContent.Contains("Kopiera")).Click();
+    }
+
     [Fact]
     public async Task Rows_ShowGroup_ParentGroup_AndRoleCounts()
     {
         var list = await ListAsync();
 
-        var first = Rows(list)[0];
-        Assert.Equal(["Sommarläger 2026", "Stockholm"], first[..2]);
-        Assert.Equal(["2026-02-15", "2026-07-10", "10", "2", "2"], first[3..8]);
-        Assert.Equal("/backend/event/1", list.Find("tbody a").GetAttribute("href"));
+        var camp = Rows(list).Single(r => r[0] == "Sommarläger 2026");
+        Assert.Equal(["Sommarläger 2026", "Stockholm"], camp[..2]);
+        Assert.Equal(["2026-02-15", "2026-07-10", "10", "2", "2"], camp[3..8]);
+        Assert.Equal("/backend/event/1", list.FindAll("tbody a").Single(a => a.TextContent == "Sommarläger 2026").GetAttribute("href"));
     }
 
     [Fact]
@@ -52,20 +70,34 @@ public class EventListTests : ServerContext
     public async Task CopyDialog_CopiesTheEventOnTheServer_AndOpensTheCopy()
     {
         var list = await ListAsync();
-        var providers = _providers;
 
-        list.FindAll("button[aria-label='Kopiera']")[0].Click();
-        providers.WaitForAssertion(() => Assert.Equal("Sommarläger 2026-kopia", providers.Find(".mud-dialog input").GetAttribute("value")));
-        providers.WaitForElement(".mud-dialog .mud-input-control.mud-select").Click();
-        providers.WaitForElement(".mud-popover-open .mud-list-item");
-        providers.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Göteborg")).Click();
-        var picker = providers.FindComponent<MudDatePicker>();
-        await picker.InvokeAsync(() => picker.Instance.GoToDate(new DateTime(2030, 7, 1), true));
-        providers.FindAll(".mud-dialog button").Single(b => b.TextContent.Contains("Kopiera")).Click();
+        var camp = Rows(list).FindIndex(r => r[0] == "Sommarläger 2026");
+        list.FindAll("button[aria-label='Kopiera']")[camp].Click();
+        await CopyAsync("Sommarläger vid havet", "Göteborg", new DateTime(2030, 7, 1));
 
-        list.WaitForAssertion(() => Assert.Equal("http://localhost/backend/event/9", Navigation.Uri));
-        var copy = Data.D.Events.Single(e => e.Id == 9);
-        Assert.Equal("Sommarläger 2026-kopia", copy.Name);
-        Assert.Equal(3, Data.D.Groups.Single(g => g.Id == copy.GroupId).ParentId);
+        list.WaitForAssertion(() => Assert.Contains(Data.D.Events, e => e.Name == "Sommarläger vid havet"));
+        var copy = Data.D.Events.Single(e => e.Name == "Sommarläger vid havet");
+        list.WaitForAssertion(() => Assert.Equal($"http://localhost/backend/event/{copy.Id}", Navigation.Uri));
+        Assert.Equal(3, Data.Group(copy.GroupId)!.ParentId);
+    }
+
+    [Theory]
+    [InlineData("", "Göteborg", 30, "Eventnamn saknas")]
+    [InlineData("ab", "Göteborg", 30, "Längden på namnet måste vara från 3 till 100 täcken långt")]
+    [InlineData("Sommarläger vid havet", null, 30, "Tillhör saknas")]
+    [InlineData("Sommarläger vid havet", "Göteborg", -1, "Startdatum måste vara ett framtida datum")]
+    public async Task CopyDialog_RefusesInvalidInput_WithItsMessage(string name, string? parent, int daysFromToday, string message)
+    {
+        _providers = RenderMudProviders();
+        await SignInAsync();
+        var events = Data.D.Events.Count;
+        var dialogs = Services.GetRequiredService<IDialogService>();
+        await _providers.InvokeAsync(() => dialogs.ShowAsync<EventCopyDialog>("Kopiera", new DialogParameters<EventCopyDialog>
+            { { x => x.EventId, 1 }, { x => x.EventName, "Sommarläger 2026" } }));
+
+        await CopyAsync(name, parent, DateTime.Today.AddDays(daysFromToday));
+
+        _providers.WaitForAssertion(() => Assert.Contains(message, _providers.Find(".mud-dialog").TextContent));
+        Assert.Equal(events, Data.D.Events.Count);
     }
 }

@@ -68,7 +68,7 @@ public class EventPageTests : ServerContext
         var (evt, _) = await SummerCampAsync();
         var contacts = Render<EventContacts>(p => p.Add(x => x.Event, evt));
 
-        contacts.WaitForAssertion(() => Assert.Equal(10, Rows(contacts).Count), TimeSpan.FromSeconds(5));
+        contacts.WaitForAssertion(() => Assert.Equal(10, Rows(contacts).Count));
         Assert.Equal(["David", "Dahl", "20120312-4471", "familjen.dahl@post.example", "070-111 22 04", "Deltagare"], Rows(contacts)[0][..6]);
         Assert.Equal("Tidig anmälan", Rows(contacts)[0][7]);
         Assert.Equal(["M", "Ja"], Rows(contacts)[0][^2..]);
@@ -105,10 +105,10 @@ public class EventPageTests : ServerContext
         Field(settings, "Publikt namn").Change("Sommarläger på Björkön");
         settings.FindAll("button").Single(b => b.TextContent == "Spara").Click();
 
-        settings.WaitForAssertion(() => Assert.Equal(1, updated));
+        settings.WaitForAssertion(() => Assert.DoesNotContain(settings.FindAll("button"), b => b.TextContent == "Spara"));
+        Assert.Equal(1, updated);
         Assert.Equal("Sommarläger på ön", Data.Group(5)!.Name);
         Assert.Equal("Sommarläger på Björkön", Data.D.Events.Single(e => e.Id == 1).Name);
-        Assert.DoesNotContain(settings.FindAll("button"), b => b.TextContent == "Spara");
     }
 
     [Theory]
@@ -128,9 +128,7 @@ public class EventPageTests : ServerContext
         Field(settings, "Permalänk").Change(permaLink);
         settings.FindAll("button").Single(b => b.TextContent == "Spara").Click();
 
-        // The page keeps the message in _groupSettingErrorText but never renders it.
-        settings.WaitForAssertion(() => Assert.Equal(message, typeof(EventSettings).GetField("_groupSettingErrorText",
-            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(settings.Instance)));
+        settings.WaitForAssertion(() => Assert.Equal(message, settings.Find(".mud-alert").TextContent.Trim()));
         Assert.Contains(settings.FindAll("button"), b => b.TextContent == "Spara");
         Assert.Equal(("Sommarläger 2026", "sommarlager-2026"), (Data.Group(5)!.Name, Data.Group(5)!.PermaLink));
     }

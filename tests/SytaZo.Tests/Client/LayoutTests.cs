@@ -1,5 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -7,6 +9,7 @@ using SytaZo.Client.Components.Security;
 using SytaZo.Client.CS;
 using SytaZo.Client.Layout;
 using SytaZo.Client.Pages.ErrorPages;
+using SytaZo.Shared.Services.UserSv;
 
 namespace SytaZo.Tests.Client;
 
@@ -29,15 +32,16 @@ public class LayoutTests : ServerContext
     {
         // CheckIfBriveDorRunning pings the page's own origin with a plain HttpClient, so the stand-in also listens there.
         await using var origin = new WebApplicationFactory<SytaZo.Server.Store>();
-        origin.UseKestrel(80);
+        origin.UseKestrel(0);
         origin.StartServer();
+        Services.AddSingleton<NavigationManager>(new OriginNavigationManager(
+            $"http://localhost:{new Uri(origin.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port}/"));
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
 
         var layout = Render<EmptyLayout>(p => p.Add(x => x.Body, b => b.AddMarkupContent(0, "<p id='body'>Innehåll</p>")));
 
-        layout.WaitForElement("#body", TimeSpan.FromSeconds(5));
-        Assert.True(StaticValues.OnlyTrueIfBackendIsResponding);
-        Assert.True(StaticValues.IsBriveDorFullyRunning);
+        layout.WaitForElement("#body");
+        layout.WaitForAssertion(() => Assert.True(StaticValues.OnlyTrueIfBackendIsResponding && StaticValues.IsBriveDorFullyRunning));
     }
 
     [Theory]
@@ -53,4 +57,36 @@ public class LayoutTests : ServerContext
 
         view.WaitForAssertion(() => Assert.Equal(shown, view.Find("p").TextContent));
     }
+
+    [Theory]
+    [InlineData("http://localhost/backend/event", false, null, null)]
+    [InlineData("https://kund.mainsite.example/", false, null, null)]
+    [InlineData("https://www.hjalpforeningen.example/", true, null, null)]
+    [InlineData("https://insamling.hjalpforeningen.example/", false, null, "/cause")]
+    [InlineData("https://minasidor.hjalpforeningen.example/", false, null, "/pfms/mypages/mypageslogin")]
+    [InlineData("https://www.hjalpforeningen.example/", false, null, "/cause")]
+    [InlineData("https://www.hjalpforeningen.example/", false, "mypages_subdomain", "/pfms/mypages/mypageslogin")]
+    public async Task PublicDomain_SendsVisitorsToItsPublicPage(string address, bool signedIn, string? missingSetting, string? target)
+    {
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        if (signedIn)
+            await SignInAsync();
+        Data.D.SettingRows.RemoveAll(r => r.Identifier == missingSetting);
+        navigation.NavigateTo(address);
+
+        var redirected = await StaticValues.RedirectToPublicBaseIfNotBriveDorDomain(navigation, Services.GetRequiredService<UserService>(), Api);
+
+        Assert.Equal(target != null, redirected);
+        Assert.Equal(target == null ? address : new Uri(new Uri(address), target).AbsoluteUri, navigation.Uri);
+    }
+}
+
+/// <summary>
+/// A NavigationManager whose base is the address the stand-in server listens on.
+/// </summary>
+file sealed class OriginNavigationManager : NavigationManager
+{
+    public OriginNavigationManager(string baseUri) => Initialize(baseUri, baseUri);
+
+    protected override void NavigateToCore(string uri, NavigationOptions options) => Uri = ToAbsoluteUri(uri).AbsoluteUri;
 }

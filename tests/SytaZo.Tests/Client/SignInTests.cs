@@ -50,14 +50,14 @@ public class SignInTests : ServerContext
         var page = LoginPage();
         page.FindAll("button").Single(b => b.TextContent.Contains("BankID")).Click();
 
-        var qr = page.WaitForElement("img", TimeSpan.FromSeconds(5));
+        var qr = page.WaitForElement("img");
         Assert.StartsWith("data:image/png;base64,", qr.GetAttribute("src"));
 
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".user-account-info").Count), TimeSpan.FromSeconds(15));
         Assert.Contains("Bertil", page.FindAll(".user-account-info")[1].TextContent);
         page.FindAll("button").Where(b => b.TextContent.Contains("Logga in")).ElementAt(1).Click();
 
-        page.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri));
         Assert.Contains("token", Cookies.Cookies.Keys);
     }
 }
