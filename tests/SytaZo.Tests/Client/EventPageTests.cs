@@ -79,6 +79,10 @@ public class EventPageTests : ServerContext
         contacts.WaitForAssertion(() => Assert.Equal(["Bertil Berg", "Rut Rask"], Rows(contacts).Select(r => $"{r[0]} {r[1]}")));
         await contacts.InvokeAsync(() => contacts.FindAll(".mud-toolbar button")[0].Click());
         contacts.WaitForAssertion(() => Assert.Equal(14, Rows(contacts).Count));
+
+        var column = contacts.FindAll("thead th").ToList().FindIndex(th => th.TextContent.Trim().StartsWith("T-shirtstorlek"));
+        await contacts.InvokeAsync(() => contacts.FindAll("thead th")[column].QuerySelector(".sortable-column-header")!.Click());
+        contacts.WaitForAssertion(() => Assert.Equal(["", "", "", "", "", "", "", "", "", "", "L", "M", "S", "S"], Rows(contacts).Select(r => r[column])));
     }
 
     [Fact]
@@ -93,7 +97,7 @@ public class EventPageTests : ServerContext
     }
 
     [Fact]
-    public async Task Settings_SaveTheNames_OnTheServer()
+    public async Task Settings_SaveTheNamesAndTheMaximum_OnTheServer_WithoutMovingTheDates()
     {
         var (evt, group) = await SummerCampAsync();
         var updated = 0;
@@ -109,6 +113,14 @@ public class EventPageTests : ServerContext
         Assert.Equal(1, updated);
         Assert.Equal("Sommarläger på ön", Data.Group(5)!.Name);
         Assert.Equal("Sommarläger på Björkön", Data.D.Events.Single(e => e.Id == 1).Name);
+
+        var (start, end) = (Data.D.Events.Single(e => e.Id == 1).Start, Data.D.Events.Single(e => e.Id == 1).End);
+        await settings.InvokeAsync(() => settings.FindAll("button.mud-icon-button")[2].Click());
+        Field(settings, "Totalt maxantal").Input("75");
+        settings.FindAll("button").Single(b => b.TextContent == "Spara").Click();
+
+        settings.WaitForAssertion(() => Assert.Equal(75, Data.D.Events.Single(e => e.Id == 1).Max));
+        Assert.Equal((start, end), (Data.D.Events.Single(e => e.Id == 1).Start, Data.D.Events.Single(e => e.Id == 1).End));
     }
 
     [Theory]

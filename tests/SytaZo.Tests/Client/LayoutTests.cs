@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using SytaZo.Client;
 using SytaZo.Client.Components.Security;
 using SytaZo.Client.CS;
 using SytaZo.Client.Layout;
@@ -28,20 +29,27 @@ public class LayoutTests : ServerContext
     }
 
     [Fact]
-    public async Task EmptyLayout_ChecksTheServers_ThenShowsThePage()
+    public async Task EmptyLayout_ChecksTheServers_ThenShowsThe404PageOfAnUnknownAddress_AndLogoutSignsOut()
     {
         // CheckIfBriveDorRunning pings the page's own origin with a plain HttpClient, so the stand-in also listens there.
         await using var origin = new WebApplicationFactory<SytaZo.Server.Store>();
         origin.UseKestrel(0);
         origin.StartServer();
-        Services.AddSingleton<NavigationManager>(new OriginNavigationManager(
-            $"http://localhost:{new Uri(origin.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port}/"));
+        var navigation = new OriginNavigationManager(
+            $"http://localhost:{new Uri(origin.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()).Port}/");
+        Services.AddSingleton<NavigationManager>(navigation);
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        await SignInAsync();
+        navigation.NavigateTo("/no-such-page");
 
-        var layout = Render<EmptyLayout>(p => p.Add(x => x.Body, b => b.AddMarkupContent(0, "<p id='body'>Innehåll</p>")));
+        var app = Render<App>();
 
-        layout.WaitForElement("#body");
-        layout.WaitForAssertion(() => Assert.True(StaticValues.OnlyTrueIfBackendIsResponding && StaticValues.IsBriveDorFullyRunning));
+        app.WaitForAssertion(() => Assert.Contains("Sidan saknas", app.Markup));
+        app.WaitForAssertion(() => Assert.True(StaticValues.OnlyTrueIfBackendIsResponding && StaticValues.IsBriveDorFullyRunning));
+        await app.InvokeAsync(() => navigation.NavigateTo("/logout"));
+        app.WaitForAssertion(() => Assert.Equal(navigation.BaseUri + "loginnew", navigation.Uri));
+        Assert.DoesNotContain("token", Cookies.Cookies.Keys);
+        Assert.DoesNotContain("token/refresh", Cookies.Cookies.Keys);
     }
 
     [Theory]
@@ -88,5 +96,9 @@ file sealed class OriginNavigationManager : NavigationManager
 {
     public OriginNavigationManager(string baseUri) => Initialize(baseUri, baseUri);
 
-    protected override void NavigateToCore(string uri, NavigationOptions options) => Uri = ToAbsoluteUri(uri).AbsoluteUri;
+    protected override void NavigateToCore(string uri, NavigationOptions options)
+    {
+        Uri = ToAbsoluteUri(uri).AbsoluteUri;
+        NotifyLocationChanged(false);
+    }
 }

@@ -140,7 +140,7 @@ public class EventContacts : ComponentBase
         {
             await _mudGrid.SetRowsPerPageAsync(1000);
 
-            foreach (var gf in _genericFieldColumns)
+            foreach (var gf in _genericFieldColumns.Where(c => _orderByRules.ContainsKey($"generic-{c.id}")))
             {
                 _orderByRules.TryGetValue("_orderByDecending", out bool desc);
 

@@ -299,14 +299,14 @@ public class EventSettings : ComponentBase
         User? user = await _userService.GetMeAsync();
         bool hasError = false;
         Exception? exception = null;
-        DateTime? start = model.StartDate?.Add(model.StartTime ?? TimeSpan.Zero).ToUtcTimezone(user.GetTimeZone(out hasError, out exception));
+        DateTime? start = model.StartDate?.Date.Add(model.StartTime ?? TimeSpan.Zero).ToUtcTimezone(user.GetTimeZone(out hasError, out exception));
         
         if (hasError && exception != null)
         {
             await _webApiService.SystemLog.AddSyslogAsync(exception.Message, exception, SyslogLevel.Critical, _navigationManager.Uri);
         }
         
-        DateTime? end = model.EndDate?.Add(model.EndTime ?? TimeSpan.Zero).ToUtcTimezone(user.GetTimeZone(out hasError, out exception));
+        DateTime? end = model.EndDate?.Date.Add(model.EndTime ?? TimeSpan.Zero).ToUtcTimezone(user.GetTimeZone(out hasError, out exception));
         int? maxParticipants = string.IsNullOrEmpty(model.MaxParticipants) ? null : Convert.ToInt32(model.MaxParticipants);
         
         EventPatch patch = new(Event.EventId)
