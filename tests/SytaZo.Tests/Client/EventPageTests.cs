@@ -112,15 +112,17 @@ public class EventPageTests : ServerContext
         settings.WaitForAssertion(() => Assert.DoesNotContain(settings.FindAll("button"), b => b.TextContent == "Spara"));
         Assert.Equal(1, updated);
         Assert.Equal("Sommarläger på ön", Data.Group(5)!.Name);
-        Assert.Equal("Sommarläger på Björkön", Data.D.Events.Single(e => e.Id == 1).Name);
+        // The stand-in stores a patched event as a new row, so it is looked up after each save.
+        SytaZo.Server.EventRow Stored() => Data.D.Events.Single(e => e.Id == 1);
+        Assert.Equal("Sommarläger på Björkön", Stored().Name);
 
-        var (start, end) = (Data.D.Events.Single(e => e.Id == 1).Start, Data.D.Events.Single(e => e.Id == 1).End);
+        var (start, end) = (Stored().Start, Stored().End);
         await settings.InvokeAsync(() => settings.FindAll("button.mud-icon-button")[2].Click());
         Field(settings, "Totalt maxantal").Input("75");
         settings.FindAll("button").Single(b => b.TextContent == "Spara").Click();
 
-        settings.WaitForAssertion(() => Assert.Equal(75, Data.D.Events.Single(e => e.Id == 1).Max));
-        Assert.Equal((start, end), (Data.D.Events.Single(e => e.Id == 1).Start, Data.D.Events.Single(e => e.Id == 1).End));
+        settings.WaitForAssertion(() => Assert.Equal(75, Stored().Max));
+        Assert.Equal((start, end), (Stored().Start, Stored().End));
     }
 
     [Theory]
