@@ -375,12 +375,7 @@ public static class Api
 
         // Contacts, members, participants
         api.MapGet("contact/me", (HttpContext c, Store s) => s.Contact(c.Me().User.ContactId) is ContactRow x ? Results.Ok(s.ToDto(x)) : Results.NotFound());
-        api.MapGet("contact/{id:int}", (int id, HttpRequest r, Store s) =>
-        {
-            if (s.Contact(id) is not ContactRow x) return Results.NotFound();
-            if (!r.Query.ContainsKey("groupId") && !r.Query.ContainsKey("page")) return Results.Ok(s.ToDto(x));
-            return r.Page(s.ContactValues([id], r.I("groupId"), r.I("roleId")).Select(s.ToContactDto));
-        });
+        api.MapGet("contact/{id:int}", (int id, Store s) => s.Contact(id) is ContactRow x ? Results.Ok(s.ToDto(x)) : Results.NotFound());
         api.MapPost("contact/search", (ContactGetSearchBody b, HttpRequest r, Store s) =>
         {
             static string Digits(string? v) => new((v ?? "").Where(char.IsAsciiDigit).ToArray());
@@ -523,8 +518,8 @@ public static class Api
         });
 
         // Gift cards
-        api.MapGet("giftcard/products/{id}", (string id, Store s) =>
-            s.D.GiftCardProducts.FirstOrDefault(p => p.Product.Id == id) is { } p ? Results.Ok(p.Product) : Results.NotFound());
+        api.MapGet("giftcard/products/{id}", (string id, HttpRequest r, Store s) =>
+            s.D.GiftCardProducts.FirstOrDefault(p => p.Product.Id == id && p.ConfigId == r.S("configId")) is { } p ? Results.Ok(p.Product) : Results.NotFound());
         api.MapGet("giftcard/products", (HttpRequest r, Store s) => r.Page(s.D.GiftCardProducts.Where(p => r.S("configId") is not string cfg || p.ConfigId == cfg)
             .Select(p => new GoProductSlim(p.Product.Id, p.Product.DeliveryMethods.Select(d => d.DeliveryMethod).ToList(),
                 p.Product.RedeemableInCountries, p.Product.Title, p.Product.ShortDescription))));

@@ -12,10 +12,14 @@ namespace SytaZo.Tests;
 
 /// <summary>
 /// Emulates the browser's document.cookie for the eval calls CookieService makes; other calls answer default.
+/// CookieService writes every cookie at path /, so a delete reaches it only at that path, or without one on a page at the root.
 /// </summary>
 public sealed class CookieJar : IJSRuntime
 {
     public Dictionary<string, string> Cookies { get; } = new();
+
+    /// <summary>The folder of the page the browser is on: the path of a cookie written without one.</summary>
+    public string PageFolder { get; set; } = "/";
 
     public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) =>
         InvokeAsync<TValue>(identifier, CancellationToken.None, args);
@@ -31,7 +35,10 @@ public sealed class CookieJar : IJSRuntime
         var pair = cookie.Split(';')[0];
         var key = pair[..pair.IndexOf('=')];
         if (cookie.Contains("max-age=0"))
-            Cookies.Remove(key);
+        {
+            if ((Regex.Match(cookie, "path=([^;]*)") is { Success: true } path ? path.Groups[1].Value : PageFolder) == "/")
+                Cookies.Remove(key);
+        }
         else
             Cookies[key] = pair[(pair.IndexOf('=') + 1)..];
         return ValueTask.FromResult<TValue>(default!);

@@ -3,6 +3,7 @@ using System.Text.Json;
 using Bunit;
 using SytaZo.Shared.Api.Event;
 using SytaZo.Shared.Api.Group;
+using SytaZo.Shared.Extensions;
 
 namespace SytaZo.Tests.Shared;
 
@@ -22,7 +23,8 @@ public class ApiRulesTests : BunitContext
         var answers = new Queue<HttpResponseMessage>([
             RecordingHandler.Json(GroupJson),
             RecordingHandler.Json("nameNotUniqueAmongSiblings", HttpStatusCode.BadRequest),
-            new HttpResponseMessage(HttpStatusCode.NoContent)]);
+            new HttpResponseMessage(HttpStatusCode.NoContent),
+            RecordingHandler.Json("<html>Underhåll</html>")]);
         this.AddClientServices(new RecordingHandler(_ => answers.Dequeue()));
         var groups = this.WebApi().Group;
 
@@ -39,6 +41,10 @@ public class ApiRulesTests : BunitContext
         var empty = await groups.GetGroupAsync(7);
         Assert.True(empty.Success);
         Assert.Null(empty.Item);
+
+        var unreadable = await groups.GetGroupAsync(7);
+        Assert.False(unreadable.Success);
+        Assert.Null(unreadable.Item);
     }
 
     [Fact]
@@ -58,6 +64,7 @@ public class ApiRulesTests : BunitContext
 
         Assert.Equal([true, true, false], results);
         Assert.Equal(["/api/v1/group?cursor=b", "/api/v1/group?cursor=c"], handler.Requests.Skip(1).Select(r => r.Url));
+        Assert.Equal(HttpStatusCode.InternalServerError, (await this.WebApi().Group.ListGroupsAsync(page: 2, pageSize: 1).GetPageAsync()).StatusCode);
     }
 
     [Fact]

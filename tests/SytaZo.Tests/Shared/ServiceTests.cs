@@ -1,6 +1,7 @@
 using Bunit;
 using FluentValidation;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 using SytaZo.Shared.Services;
 using SytaZo.Shared.Services.GeneralServices;
 using SytaZo.Shared.Validators;
@@ -22,6 +23,7 @@ public class ServiceTests : BunitContext
         await cookies.SetCookieAsync("other", "x");
 
         Assert.Equal("""{"TheToken":"a.b.c"}""", await cookies.GetCookieAsync("TOKEN/LIMITED"));
+        ((CookieJar)Services.GetRequiredService<IJSRuntime>()).PageFolder = "/backend/event";
         await cookies.DeleteCookieAsync("token/limited");
         Assert.Equal("saknas", await cookies.GetCookieAsync("token/limited", "saknas"));
         Assert.Equal("x", await cookies.GetCookieAsync("other"));

@@ -62,6 +62,21 @@ public class TokenRefreshTests : ServerContext
     }
 
     [Fact]
+    public async Task RefreshRefusedSoonAfterARefresh_FailsAndKeepsTheCookies()
+    {
+        await SignInAsync();
+        Cookies.Cookies["token"] = Tokens.Cookie(Tokens.Read(Cookies.Cookies["token"]).TheToken, DateTime.UtcNow.AddMinutes(-10));
+        Assert.True(await Api.RefreshIfNessesaryAsync());
+
+        var later = DateTime.UtcNow.AddHours(1);
+        Cookies.Cookies["token/refresh"] = Tokens.Cookie(Tokens.Jwt(("RecyclePossibleFrom", $"{later.Ticks}"), ("RecycleExpiresAt", $"{later.Ticks}")), later);
+        Cookies.Cookies["token"] = Tokens.Cookie(Tokens.Read(Cookies.Cookies["token"]).TheToken, DateTime.UtcNow.AddMinutes(-10));
+
+        Assert.False(await Api.RefreshIfNessesaryAsync());
+        Assert.Equal(2, Cookies.Cookies.Count);
+    }
+
+    [Fact]
     public async Task RefreshJwtWithoutRecycleClaims_NavigatesToLogout()
     {
         await SignInAsync();

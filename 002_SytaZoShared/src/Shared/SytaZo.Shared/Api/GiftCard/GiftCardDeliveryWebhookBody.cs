@@ -2,6 +2,6 @@ using System;
 
 namespace SytaZo.Shared.Api.GiftCard;
 
-public class GiftCardDeliveryWebhookBody(string ProductId, string OrderId, string DeliveryId, decimal AmountInDecimal, string CurrencyCode, DateTime CreatedAt, DateTime ExpiresAt, string? GiftcardUri, string? Pin)
+public record GiftCardDeliveryWebhookBody(string ProductId, string OrderId, string DeliveryId, decimal AmountInDecimal, string CurrencyCode, DateTime CreatedAt, DateTime ExpiresAt, string? GiftcardUri, string? Pin)
 {
 }

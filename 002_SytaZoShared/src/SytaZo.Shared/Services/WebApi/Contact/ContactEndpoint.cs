@@ -106,7 +106,7 @@ namespace SytaZo.Shared.Services.WebApi.Contact
             QueryParameterHelper.AddQueryParameter(queryBuilder, nameof(groupId), groupId.ToString());
             QueryParameterHelper.AddQueryParameter(queryBuilder, nameof(roleId), roleId?.ToString());
 
-            await foreach (var response in PagableEndpointHelper.PageResultAsync<GenericFieldValue2ContactDto>(_webApiService, _httpClient, $"api/v1/contact/{contactId}{queryBuilder}", page, pageSize, tryRefresh: true))
+            await foreach (var response in PagableEndpointHelper.PageResultAsync<GenericFieldValue2ContactDto>(_webApiService, _httpClient, $"api/v1/genericField/contact/{contactId}{queryBuilder}", page, pageSize, tryRefresh: true))
             {
                 yield return response;
             }

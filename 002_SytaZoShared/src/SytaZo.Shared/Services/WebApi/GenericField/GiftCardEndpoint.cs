@@ -37,7 +37,10 @@ public class GiftCardEndpoint
 
         await _webApiService.RefreshIfNessesaryAsync();
 
-        var result = await _httpClient.GetAsync($"api/v1/giftcard/products/{id}");
+        var parameters = new StringBuilder("?");
+        QueryParameterHelper.AddQueryParameter(parameters, nameof(configId), configId);
+
+        var result = await _httpClient.GetAsync($"api/v1/giftcard/products/{id}{parameters}");
         return await ResultHandler.HandleResultAsync<GoProduct>(result);
     }
 

@@ -43,6 +43,8 @@ public class Refresh
             await _cookieService.DeleteCookieAsync("token/refresh");
             return result;
         }
+        if (result.Success == false)
+            return result;
         _lastRefresh = DateTime.UtcNow;
 
         TokenCookie accessCookie = new TokenCookie(result.Item.AccessToken, result.Item.AccessTokenExpiresOnUtc);

@@ -46,7 +46,7 @@ namespace SytaZo.Shared.Services
 
         public async Task DeleteCookieAsync(string key)
         {
-            await JSRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{HttpUtility.JavaScriptStringEncode(key)}=Doe; max-age=0\"");
+            await JSRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{HttpUtility.JavaScriptStringEncode(key)}=Doe; max-age=0; path=/\"");
         }
 
         private async Task SetCookie(string value)

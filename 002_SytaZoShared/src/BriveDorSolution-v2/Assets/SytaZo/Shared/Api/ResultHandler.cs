@@ -40,7 +40,7 @@ internal static class ResultHandler
             }
             catch (Exception e)
             {
-                return ErrorResult(response.IsSuccessStatusCode, response.StatusCode, e.Message, default(T));
+                return ErrorResult(false, response.StatusCode, e.Message, default(T));
             }
             return new Result<T>()
             {

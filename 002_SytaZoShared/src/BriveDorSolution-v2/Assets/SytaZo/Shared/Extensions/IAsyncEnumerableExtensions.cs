@@ -24,7 +24,7 @@ namespace SytaZo.Shared.Extensions
             {
                 if (!result.Success)
                 {
-                    return new SinglePageResult<T>(new List<T>(), 0, HttpStatusCode.OK);
+                    return new SinglePageResult<T>(new List<T>(), 0, result.StatusCode);
                 }
 
                 return new SinglePageResult<T>(result.Item.Results, result.Item.TotalCount, result.StatusCode);
