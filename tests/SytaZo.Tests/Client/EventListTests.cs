@@ -57,6 +57,18 @@ public class EventListTests : ServerContext
     }
 
     [Fact]
+    public async Task Pager_ShowsTheChosenNumberOfEvents()
+    {
+        var list = await ListAsync();
+
+        list.Find(".mud-table-pagination-select").Click();
+        _providers.WaitForElement(".mud-popover-open .mud-list-item");
+        _providers.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Trim() == "50").Click();
+
+        list.WaitForAssertion(() => Assert.Equal(Data.D.Events.Count, Rows(list).Count));
+    }
+
+    [Fact]
     public async Task NameFilter_ReloadsWithTheMatchingEvents()
     {
         var list = await ListAsync();

@@ -1,7 +1,9 @@
+using System.Net;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using SytaZo.Client.Pages.Event;
 using SytaZo.Shared.Api.Event;
 using SytaZo.Shared.Api.Group;
@@ -45,6 +47,24 @@ public class EventPageTests : ServerContext
         page.WaitForAssertion(() => Assert.Equal("http://localhost/backend/event/1?tab=1", Navigation.Uri));
     }
 
+    /// <summary>Answers the summer camp's group with a server error and hands every other request on to the server.</summary>
+    private sealed class GroupFails(HttpMessageHandler server) : DelegatingHandler(server)
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.RequestUri!.AbsolutePath.EndsWith("/group/5") ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError)) : base.SendAsync(request, cancellationToken);
+    }
+
+    [Fact]
+    public async Task Event_WhoseGroupCannotBeRead_SaysItWasNotFound()
+    {
+        Services.AddHttpClient("WebAPI").ConfigurePrimaryHttpMessageHandler(() => new GroupFails(Server.Server.CreateHandler()));
+        RenderMudProviders();
+        await SignInAsync();
+        var page = Render<EventPage>(p => p.Add(x => x.EventId, 1));
+
+        page.WaitForAssertion(() => Assert.Equal("Eventet kunde inte hittas", page.Find("h1").TextContent));
+    }
+
     [Fact]
     public async Task Overview_ShowsTheSummary_Roles_PriceRanges_AndTheFormLink()
     {
@@ -60,6 +80,9 @@ public class EventPageTests : ServerContext
         Assert.Equal(["Deltagare", "40", "8", "2", "10", "30"], rows[0]);
         Assert.Equal(["Reserv", "10", "0", "2", "2", "8"], rows[2]);
         Assert.Equal(["Tidig anmälan (Deltagare)", "TIDIG26", "10", "5", "5"], rows[6].Where((_, i) => i is 0 or 2 or 4 or 5 or 6));
+        var chart = overview.FindComponent<MudChart>().Instance;
+        Assert.Equal(3, chart.ChartSeries.Count);
+        Assert.Equal(chart.ChartSeries[0].Data.Length, chart.XAxisLabels.Length);
     }
 
     [Fact]
@@ -83,6 +106,38 @@ public class EventPageTests : ServerContext
         var column = contacts.FindAll("thead th").ToList().FindIndex(th => th.TextContent.Trim().StartsWith("T-shirtstorlek"));
         await contacts.InvokeAsync(() => contacts.FindAll("thead th")[column].QuerySelector(".sortable-column-header")!.Click());
         contacts.WaitForAssertion(() => Assert.Equal(["", "", "", "", "", "", "", "", "", "", "L", "M", "S", "S"], Rows(contacts).Select(r => r[column])));
+    }
+
+    [Fact]
+    public async Task Contacts_ReachEveryParticipant_WithTheChosenPageSize_AGenericSortOrFilter_AndManyFieldValues()
+    {
+        var (evt, _) = await SummerCampAsync();
+        for (var i = 0; i < 110; i++)
+        {
+            Data.D.Contacts.Add(new() { Id = 1000 + i, FirstName = $"Alva {i:000}", LastName = "Ek" });
+            Data.D.Participants.Add(new() { ContactId = 1000 + i, RoleId = 3, Registered = new DateTime(2026, 5, 1) });
+        }
+        // More values than one page of the field search holds, ahead of the T-shirt sizes.
+        Data.D.GenericValues.InsertRange(0, Enumerable.Range(0, 1000).Select(i => new SytaZo.Server.ValueRow { Id = 1000 + i, FieldId = 1, ContactId = 4, Value = "Nötter" }));
+        var providers = RenderMudProviders();
+        var contacts = Render<EventContacts>(p => p.Add(x => x.Event, evt));
+        int Column() => contacts.FindAll("thead th").ToList().FindIndex(th => th.TextContent.Trim().StartsWith("T-shirtstorlek"));
+
+        contacts.WaitForAssertion(() => Assert.Equal("M", Rows(contacts)[0][Column()]));
+        await contacts.InvokeAsync(() => contacts.FindAll(".mud-toolbar button")[0].Click());
+        contacts.WaitForAssertion(() => Assert.Equal(100, Rows(contacts).Count));
+        contacts.Find(".mud-table-pagination-select").Click();
+        providers.WaitForElement(".mud-popover-open .mud-list-item");
+        providers.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Trim() == "250").Click();
+        contacts.WaitForAssertion(() => Assert.Equal(124, Rows(contacts).Count));
+
+        await contacts.InvokeAsync(() => contacts.FindAll("thead th")[Column()].QuerySelector(".sortable-column-header")!.Click());
+        contacts.WaitForAssertion(() => Assert.Equal(["L", "M", "S", "S"], Rows(contacts).Select(r => r[Column()]).TakeLast(4)));
+        Assert.Equal(124, Rows(contacts).Count);
+
+        contacts.FindAll("thead tr")[1].Children[Column()].QuerySelector("input")!.Change("S");
+        contacts.WaitForAssertion(() => Assert.Equal(2, Rows(contacts).Count));
+        Assert.EndsWith("1-2 of 2", contacts.Find(".mud-table-pagination-caption:last-of-type").TextContent.Trim());
     }
 
     [Fact]
@@ -121,8 +176,10 @@ public class EventPageTests : ServerContext
         Field(settings, "Totalt maxantal").Input("75");
         settings.FindAll("button").Single(b => b.TextContent == "Spara").Click();
 
-        settings.WaitForAssertion(() => Assert.Equal(75, Stored().Max));
+        settings.WaitForAssertion(() => Assert.DoesNotContain(settings.FindAll("button"), b => b.TextContent == "Spara"));
+        Assert.Equal(75, Stored().Max);
         Assert.Equal((start, end), (Stored().Start, Stored().End));
+        Assert.Equal(("Parkering vid grinden.", 59.7581m), (Data.D.Addresses[0].Description, Data.D.Addresses[0].Latitude));
     }
 
     [Theory]

@@ -83,7 +83,7 @@ namespace SytaZo.Client.Pages.Event
                 return;
             }
 
-            if (_loadedEvent == null)
+            if (_loadedEvent == null || _loadedGroup == null)
             {
                 builder.AddMarkupContent(3, "<h1>Eventet kunde inte hittas</h1>\r\n    <img src=\"https://media1.tenor.com/m/mrckFoRJmSkAAAAC/crying-pepe.gif\">");
                 return;

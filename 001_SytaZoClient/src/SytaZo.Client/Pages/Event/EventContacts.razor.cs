@@ -116,7 +116,7 @@ public class EventContacts : ComponentBase
         var roleTypeId = _list.First(a => a.RoleTypeIdentifier == _currentList).RoleTypeId;
         
         _gridData = new List<GridModel>();
-        var loadedPage = await LoadParticipantsAsync(Event.EventId, roleTypeId, state, _pageSize);
+        var loadedPage = await LoadParticipantsAsync(Event.EventId, roleTypeId, state, state.PageSize);
         var contactIds = loadedPage.Items.Select(p => p.ContactId).ToArray();
 
         // Load in parallel.
@@ -167,6 +167,8 @@ public class EventContacts : ComponentBase
                             ?.Any(vvv => vvv.GetFirstNonNullValue()?.Contains(field, StringComparison.InvariantCultureIgnoreCase) ?? false) ?? false);
                 } 
             }
+
+            _totalParticipantCount = gridData.Count();
         }
 
         return new GridData<GridModel>()
@@ -291,7 +293,7 @@ public class EventContacts : ComponentBase
         _orderByRules.TryGetValue(nameof(GridModel.Role), out bool sortByRole);
         _orderByRules.TryGetValue("_orderByDecending", out bool desc);
 
-        var genericFieldSort = _stringFilters.Keys.Any(k => k.StartsWith("generic-"));
+        var genericFieldSort = _stringFilters.Keys.Any(k => k.StartsWith("generic-")) || _orderByRules.Keys.Any(k => k.StartsWith("generic-"));
 
         pageSize = genericFieldSort ? 1000 : pageSize;
         _pageSize = pageSize;
@@ -371,7 +373,16 @@ public class EventContacts : ComponentBase
 
     async Task<SinglePageResult<GenericFieldValue2ContactDto>> LoadContactGenericFieldsAsync(int[] contactIds, int groupId)
     {
-        return await _webApiService.GenericField.GetContactsGenericFieldsInGroupAsync(contactIds, groupId, null, 0, 1000).GetPageAsync();
+        var values = new List<GenericFieldValue2ContactDto>();
+        await foreach (var page in _webApiService.GenericField.GetContactsGenericFieldsInGroupAsync(contactIds, groupId, null, 0, 1000))
+        {
+            if (!page.Success)
+                break;
+
+            values.AddRange(page.Item!.Results);
+        }
+
+        return new SinglePageResult<GenericFieldValue2ContactDto>(values, values.Count, System.Net.HttpStatusCode.OK);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

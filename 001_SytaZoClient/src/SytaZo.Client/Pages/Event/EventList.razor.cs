@@ -62,6 +62,7 @@ namespace SytaZo.Client.Pages.Event
 
                 // Pagination
                 var pageNumber = state.Page;
+                this._pageSize = state.PageSize;
                 
                 // Sort handling
                 this.UpdateSortValues(state);

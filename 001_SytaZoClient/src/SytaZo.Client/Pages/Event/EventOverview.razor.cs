@@ -178,7 +178,8 @@ public partial class EventOverview : ComponentBase
 
                 countList.Add(item.RegistrationCount);
 
-                allDates.Add(date);
+                if (graphSeriesIndex == 0)
+                    allDates.Add(date);
             }
 
             _chartSeries.Add(new ChartSeries

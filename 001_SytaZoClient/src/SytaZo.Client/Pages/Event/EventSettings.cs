@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Components;
@@ -63,6 +64,8 @@ public class EventSettings : ComponentBase
         if (user == null)
             return;
 
+        AddressDto? address = Event.AddressId != null ? (await _webApiService.Address.GetAddressAsync(Convert.ToInt32(Event.AddressId))).Item : null;
+
         _descriptionModel = new DescriptionItem
         {
             HtmlDescription = Event.TranslatedDescription
@@ -85,9 +88,9 @@ public class EventSettings : ComponentBase
             EndDate = end,
             EndTime = end?.TimeOfDay,
             LastPaymentDate = Event.LastPayDate,
-            LocationDescription = "",
-            Latitude = null,
-            Longitude = null,
+            LocationDescription = address?.Description,
+            Latitude = address?.Latitude?.ToString(CultureInfo.InvariantCulture),
+            Longitude = address?.Longitude?.ToString(CultureInfo.InvariantCulture),
             MaxParticipants = Event.ParticipantMax.ToString(),
             IsPublished = Event.IsActive ?? false,
             _publishedFrom = Event.PublicFromDate,
@@ -340,8 +343,8 @@ public class EventSettings : ComponentBase
 
         if (Event.AddressId != null)
         {
-            decimal? latitude = null;
-            decimal? longitude = null;
+            decimal? latitude = model.Latitude != null ? decimal.Parse(model.Latitude, CultureInfo.InvariantCulture) : null;
+            decimal? longitude = model.Longitude != null ? decimal.Parse(model.Longitude, CultureInfo.InvariantCulture) : null;
             
             AddressPut addressModel = new(Convert.ToInt32(Event.AddressId), Description: model.LocationDescription, Latitude: latitude, Longitude: longitude);
             Result<IdDto> addressResult = await _webApiService.Address.UpdateAddressAsync(addressModel);
