@@ -19,6 +19,16 @@ internal static class Tokens
     public static string Cookie(string token, DateTime expiresAt) => JsonSerializer.Serialize(new TokenCookie(token, expiresAt));
 
     public static TokenCookie Read(string cookie) => JsonSerializer.Deserialize<TokenCookie>(cookie)!;
+
+    /// <summary>The same access token, expired ten minutes ago.</summary>
+    public static string Expired(string cookie) => Cookie(Read(cookie).TheToken, DateTime.UtcNow.AddMinutes(-10));
+
+    /// <summary>A refresh token with the recycle claims, valid for an hour, that the server never issued.</summary>
+    public static string NotIssuedRefresh()
+    {
+        var later = DateTime.UtcNow.AddHours(1);
+        return Cookie(Jwt(("RecyclePossibleFrom", $"{later.Ticks}"), ("RecycleExpiresAt", $"{later.Ticks}")), later);
+    }
 }
 
 /// <summary>
@@ -43,7 +53,7 @@ public class TokenRefreshTests : ServerContext
     {
         await SignInAsync();
         var refresh = Cookies.Cookies["token/refresh"];
-        Cookies.Cookies["token"] = Tokens.Cookie(Tokens.Read(Cookies.Cookies["token"]).TheToken, DateTime.UtcNow.AddMinutes(-10));
+        Cookies.Cookies["token"] = Tokens.Expired(Cookies.Cookies["token"]);
 
         Assert.True(await Api.RefreshIfNessesaryAsync());
         Assert.True(Tokens.Read(Cookies.Cookies["token"]).TokenExpiresAt > DateTime.UtcNow);
@@ -54,8 +64,7 @@ public class TokenRefreshTests : ServerContext
     [Fact]
     public async Task RefreshTokenTheServerDidNotIssue_Gets401_AndTheCookiesAreDeleted()
     {
-        var later = DateTime.UtcNow.AddHours(1);
-        Cookies.Cookies["token/refresh"] = Tokens.Cookie(Tokens.Jwt(("RecyclePossibleFrom", $"{later.Ticks}"), ("RecycleExpiresAt", $"{later.Ticks}")), later);
+        Cookies.Cookies["token/refresh"] = Tokens.NotIssuedRefresh();
 
         Assert.False(await Api.RefreshIfNessesaryAsync());
         Assert.Empty(Cookies.Cookies);
@@ -65,12 +74,11 @@ public class TokenRefreshTests : ServerContext
     public async Task RefreshRefusedSoonAfterARefresh_FailsAndKeepsTheCookies()
     {
         await SignInAsync();
-        Cookies.Cookies["token"] = Tokens.Cookie(Tokens.Read(Cookies.Cookies["token"]).TheToken, DateTime.UtcNow.AddMinutes(-10));
+        Cookies.Cookies["token"] = Tokens.Expired(Cookies.Cookies["token"]);
         Assert.True(await Api.RefreshIfNessesaryAsync());
 
-        var later = DateTime.UtcNow.AddHours(1);
-        Cookies.Cookies["token/refresh"] = Tokens.Cookie(Tokens.Jwt(("RecyclePossibleFrom", $"{later.Ticks}"), ("RecycleExpiresAt", $"{later.Ticks}")), later);
-        Cookies.Cookies["token"] = Tokens.Cookie(Tokens.Read(Cookies.Cookies["token"]).TheToken, DateTime.UtcNow.AddMinutes(-10));
+        Cookies.Cookies["token/refresh"] = Tokens.NotIssuedRefresh();
+        Cookies.Cookies["token"] = Tokens.Expired(Cookies.Cookies["token"]);
 
         Assert.False(await Api.RefreshIfNessesaryAsync());
         Assert.Equal(2, Cookies.Cookies.Count);
