@@ -21,7 +21,7 @@ public abstract class Patchable
     /// </summary>
     public virtual IDictionary<string,object?> GetDirtyProperties()
     {
-        var relements = new Dictionary<string, object?>();
+        var dirtyProperties = new Dictionary<string, object?>();
             
         var t = GetType();
             
@@ -30,17 +30,17 @@ public abstract class Patchable
         foreach (var prop in requiredMemberProperties)
         {
             var value = prop.GetValue(this); // Use property descriptor for value retrieval
-            relements[prop.Name] = value; 
+            dirtyProperties[prop.Name] = value; 
         }
             
         
         foreach (var s in _dirtyFields)
         {
             var value = t.GetProperty(s, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase).GetValue(this);
-            relements[s] = value;
+            dirtyProperties[s] = value;
         }
         
-        return relements;
+        return dirtyProperties;
     }
 
     public void AddDirtyProperty(string name)

@@ -24,5 +24,3 @@ public class Result<T>
         StatusCode = statusCode;
     }
 }
-
-public class Result;

@@ -9,11 +9,11 @@ namespace SytaZo.Shared.Services
 {
     public class CookieService : ICookieService
     {
-        private readonly IJSRuntime JSRuntime;
+        private readonly IJSRuntime _jsRuntime;
 
         public CookieService(IJSRuntime jsRuntime)
         {
-            JSRuntime = jsRuntime;
+            _jsRuntime = jsRuntime;
         }
 
         public async Task SetCookieAsync(string key, string value, DateTime? expiresAt = null, bool httpOnly = false)
@@ -46,19 +46,19 @@ namespace SytaZo.Shared.Services
 
         public async Task DeleteCookieAsync(string key)
         {
-            await JSRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{HttpUtility.JavaScriptStringEncode(key)}=Doe; max-age=0; path=/\"");
+            await _jsRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{HttpUtility.JavaScriptStringEncode(key)}=Doe; max-age=0; path=/\"");
         }
 
         private async Task SetCookie(string value)
         {
-            await JSRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{value}\"");
+            await _jsRuntime.InvokeVoidAsync("eval", $"document.cookie = \"{value}\"");
         }
 
         private async Task<string> GetCookie()
         {
             try
             {
-                return await JSRuntime.InvokeAsync<string>("eval", $"document.cookie");
+                return await _jsRuntime.InvokeAsync<string>("eval", $"document.cookie");
             }
             catch
             {

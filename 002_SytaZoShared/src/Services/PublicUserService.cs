@@ -44,20 +44,20 @@ public class PublicUserService
         }        
 
         var tokenPublicJson = await _cookieService.GetCookieAsync("token/public", string.Empty);
-        var tokenLogedInJson = await _cookieService.GetCookieAsync("token", string.Empty);
+        var tokenLoggedInJson = await _cookieService.GetCookieAsync("token", string.Empty);
 
-        if (tokenPublicJson == string.Empty || tokenLogedInJson != string.Empty)
+        if (tokenPublicJson == string.Empty || tokenLoggedInJson != string.Empty)
         {
             return new Result<TokenUser>(false, null,"Not logged in as public user", HttpStatusCode.NotFound);
         }
         
-        var toke = JsonSerializer.Deserialize<TokenCookie>(tokenPublicJson, JsonSerializerHelper.DefaultSerializerOptions);
+        var tokenCookie = JsonSerializer.Deserialize<TokenCookie>(tokenPublicJson, JsonSerializerHelper.DefaultSerializerOptions);
         var tokenHandler = new JwtSecurityTokenHandler();
-        var readedToken = tokenHandler.ReadJwtToken(toke!.TheToken);
+        var jwt = tokenHandler.ReadJwtToken(tokenCookie!.TheToken);
         
-        var userId= int.Parse(readedToken.Claims.First(c => c.Type == "UserId").Value);
-        var Level = readedToken.Claims.First(c => c.Type == "Level").Value;
-        var accessLevel = readedToken.Claims.First(c => c.Type == "AccessLevel").Value;
+        var userId= int.Parse(jwt.Claims.First(c => c.Type == "UserId").Value);
+        var Level = jwt.Claims.First(c => c.Type == "Level").Value;
+        var accessLevel = jwt.Claims.First(c => c.Type == "AccessLevel").Value;
 
         _publicUser = new TokenUser(Array.Empty<string>(), 0,"PUBLIC", 0, true, userId,accessLevel);                
         return new Result<TokenUser>(true, _publicUser, string.Empty);

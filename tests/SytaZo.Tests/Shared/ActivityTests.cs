@@ -1,6 +1,5 @@
 using System.Net;
 using SytaZo.Shared.Api.Activity;
-using SytaZo.Shared.Api.Event;
 using SytaZo.Shared.Extensions;
 
 namespace SytaZo.Tests.Shared;

@@ -25,7 +25,7 @@ public class CatalogTests : ServerContext
     {
         await SignInAsync();
 
-        var page = await Api.Role.ListTypesInGroupsAsync([7]).GetPageAsync();
+        var page = await Api.Role.ListRolesInGroupsAsync([7]).GetPageAsync();
 
         Assert.Equal(["utstallare", "volontar", "reserv"], page.Items.Select(r => r.Identifier));
     }

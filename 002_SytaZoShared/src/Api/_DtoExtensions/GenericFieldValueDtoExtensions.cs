@@ -7,10 +7,8 @@ public static class GenericFieldValueDtoExtensions
 {
     public static string? GetFirstNonNullValue(this GenericFieldValueDto gfv)
     {
-        string? value = gfv.StringValue ?? gfv.MoneyValue?.ToString() ??
+        return gfv.StringValue ?? gfv.MoneyValue?.ToString() ??
                         (gfv.BooleanValue.HasValue ? (gfv.BooleanValue.Value ? "Ja" : "Nej") : null) ??
                         gfv.DatetimeValue?.ToString() ?? gfv.PrecisionValue?.ToString() ?? gfv.Numericvalue?.ToString();
-
-        return value;
     }
 }

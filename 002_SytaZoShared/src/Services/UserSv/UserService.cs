@@ -32,7 +32,7 @@ namespace SytaZo.Shared.Services.UserSv
         private readonly SemaphoreSlim _functionsLock = new(1);
         private readonly SemaphoreSlim _userMeLock = new(1);
         private readonly SemaphoreSlim _contactMeLock = new(1);
-        private readonly SemaphoreSlim _adminlevelLock = new(1);
+        private readonly SemaphoreSlim _adminLevelLock = new(1);
         public UserService(ICookieService cookieService, WebApiService webApiService, NavigationManager navigationManager)
         {
             _cookieService = cookieService;
@@ -71,9 +71,9 @@ namespace SytaZo.Shared.Services.UserSv
                 }
             }
 
-            var theTokenCookie = JsonSerializer.Deserialize<TokenCookie>(cookieVal, options: _serializerOptions);
+            var tokenCookie = JsonSerializer.Deserialize<TokenCookie>(cookieVal, options: _serializerOptions);
             var jwtHandler = new JwtSecurityTokenHandler();
-            var jwt = jwtHandler.ReadJwtToken(theTokenCookie!.TheToken);
+            var jwt = jwtHandler.ReadJwtToken(tokenCookie!.TheToken);
             
             var userName = jwt.Claims.First(c => c.Type == "UserName").Value;
             var authMethod = jwt.Claims.First(c => c.Type == "AuthMethod").Value;
@@ -87,13 +87,13 @@ namespace SytaZo.Shared.Services.UserSv
             return this;
         }
 
-        public async Task LogoutAsync(bool isBriveDorFullyrunning)
+        public async Task LogoutAsync(bool isBriveDorFullyRunning)
         {
             if (_memoryCache is MemoryCache memCache)
                 memCache.Clear();
 
             
-            if (isBriveDorFullyrunning) {
+            if (isBriveDorFullyRunning) {
                 _navigationManager.NavigateTo("/nav?_u=/Account/LogOut", replace: false);
             } else {
                 await  _cookieService.DeleteCookieAsync("token");
@@ -108,27 +108,26 @@ namespace SytaZo.Shared.Services.UserSv
         
         public async Task<bool> HasAdminLevel(int adminLevel)
         {
-            if (!_memoryCache.TryGetValue("_adminLevel_", out int? cachedPermissions))
+            if (!_memoryCache.TryGetValue("_adminLevel_", out int? cachedAdminLevel))
             {
-                await _adminlevelLock.WaitAsync();
+                await _adminLevelLock.WaitAsync();
                 try
                 {
-                    if (!_memoryCache.TryGetValue("_adminLevel_", out cachedPermissions))
+                    if (!_memoryCache.TryGetValue("_adminLevel_", out cachedAdminLevel))
                     {
                         var user = await User();
-                        var permissions = user!.AdminLevel; 
-                        cachedPermissions = permissions;
-                        _memoryCache.Set("_adminLevel_", permissions,
+                        cachedAdminLevel = user!.AdminLevel;
+                        _memoryCache.Set("_adminLevel_", cachedAdminLevel,
                             TimeSpan.FromMinutes(15)); // Cache for 15 minutes
                     }
                 }
                 finally
                 {
-                    _adminlevelLock.Release();
+                    _adminLevelLock.Release();
                 }
             }
 
-            return cachedPermissions >= adminLevel;
+            return cachedAdminLevel >= adminLevel;
         }
 
         /// <summary>

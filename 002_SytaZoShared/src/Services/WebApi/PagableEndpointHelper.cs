@@ -20,7 +20,7 @@ internal static class PagableEndpointHelper
         bool tryRefresh = true, CancellationToken cancellationToken = default)
     {
         // The next-page URL - null on the first pass
-        Uri? OverrideNextPage = null;
+        Uri? nextPage = null;
 
         while (true)
         {
@@ -41,10 +41,10 @@ internal static class PagableEndpointHelper
             var querySeparator = url.Contains('?') ? '&' : '?';
 
             // Send the request to what the next-page URL is - (on first pass is just the url passed)
-            var response = OverrideNextPage == null
+            var response = nextPage == null
                 // First time - append pagination to actual requested url
                 ? await httpClient.GetAsync($"{url}{querySeparator}page={page}&pageSize={pageSize}", cancellationToken)
-                : await httpClient.GetAsync(OverrideNextPage, cancellationToken);
+                : await httpClient.GetAsync(nextPage, cancellationToken);
 
             // Read the result - this will be the response for this specific page
             var result = await ResultHandler.HandleResultAsync<PaginatedResponse<T>>(response, cancellationToken: cancellationToken);
@@ -66,7 +66,7 @@ internal static class PagableEndpointHelper
             }
                
             // Assign the next URI
-            OverrideNextPage = result.Item!.NextPage;
+            nextPage = result.Item!.NextPage;
         }
     }
 
@@ -78,7 +78,7 @@ internal static class PagableEndpointHelper
         bool tryRefresh = true, [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         // The next-page URL - null on the first pass
-        Uri? OverrideNextPage = null;
+        Uri? nextPage = null;
 
         while (true)
         {
@@ -99,10 +99,10 @@ internal static class PagableEndpointHelper
             var querySeparator = url.Contains('?') ? '&' : '?';
 
             // Send the request to what the next-page URL is - (on first pass is just the url passed)
-            var response = OverrideNextPage == null
+            var response = nextPage == null
                 // First time - append pagination to actual requested url
                 ? await httpClient.PostAsync($"{url}{querySeparator}page={page}&pageSize={pageSize}", content ,cancellationToken)
-                : await httpClient.PostAsync(OverrideNextPage!, content, cancellationToken);
+                : await httpClient.PostAsync(nextPage!, content, cancellationToken);
 
 
             // Read the result - this will be the response for this specific page
@@ -127,7 +127,7 @@ internal static class PagableEndpointHelper
             }
 
             // Assign the next URI
-            OverrideNextPage = result.Item!.NextPage;
+            nextPage = result.Item!.NextPage;
         }
     }
 

@@ -46,7 +46,7 @@ public class WebApiService
     public LimitedTokenEndpoint LimitedToken { get; init; }
     public AuthBasic AuthBasic { get; init; }
     public AuthBankid AuthBankId { get; init; }
-    public Refresh Refresh { get; init; }
+    public RefreshEndpoint Refresh { get; init; }
     public SystemLogEndpoint SystemLog { get; init; }
     public LogEndpoint Log { get; init; }
     public LimitedEndpoint Limited { get; init; }
@@ -213,8 +213,7 @@ public class WebApiService
         var refresh = await RefreshIfNessesaryAsync();
         if(refresh == false) return new (false, null, "Refresh failed", HttpStatusCode.Unauthorized);
         
-        var res = await (await _httpClient.GetAsync("api/v1/user/me")).HandleResultAsync<User>();
-        return res;
+        return await (await _httpClient.GetAsync("api/v1/user/me")).HandleResultAsync<User>();
     }
     
     public async Task<Result<string>> Ping()

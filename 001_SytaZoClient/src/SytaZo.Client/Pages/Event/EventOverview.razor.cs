@@ -72,7 +72,7 @@ public partial class EventOverview : ComponentBase
 
         var roleIdList = roles.Select(a => a.RoleId).ToHashSet();
 
-        var pagedRoles = await _webApiService.Role.ListTypesAsync(roleIds: roleIdList).GetPageAsync();
+        var pagedRoles = await _webApiService.Role.ListRolesAsync(roleIds: roleIdList).GetPageAsync();
 
         _roleModels = new();
         foreach (RoleDto item in pagedRoles.Items.OrderBy(a => a.TranslatedName))

@@ -1,6 +1,5 @@
 using SytaZo.Shared.Api;
 using SytaZo.Shared.Api.Activity;
-using SytaZo.Shared.Api.Event;
 using SytaZo.Shared.Api.Pagination;
 using SytaZo.Shared.Services.WebApi;
 using Bonigi.Common;
@@ -120,13 +119,13 @@ namespace SytaZo.Shared.Services.WebApi.Activity
             }
         }
 
-        public async Task<Result<IdDto>> UpdateActivityAsync(ActivityPatch payload, CancellationToken canellationToken = default)
+        public async Task<Result<IdDto>> UpdateActivityAsync(ActivityPatch payload, CancellationToken cancellationToken = default)
         {
             await _webApiService.RefreshIfNessesaryAsync();
             StringContent request = new StringContent(JsonSerializer.Serialize(payload.GetDirtyProperties(), _serializerOptions), Encoding.UTF8, "application/json");
-            HttpResponseMessage endpointResult = await _httpClient.PatchAsync("api/v1/activity", request, canellationToken);
+            HttpResponseMessage response = await _httpClient.PatchAsync("api/v1/activity", request, cancellationToken);
 
-            return await endpointResult.HandleResultAsync<IdDto>(cancellationToken: canellationToken);
+            return await response.HandleResultAsync<IdDto>(cancellationToken: cancellationToken);
         }
     }
 }

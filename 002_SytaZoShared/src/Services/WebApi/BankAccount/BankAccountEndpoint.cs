@@ -43,11 +43,11 @@ namespace SytaZo.Shared.Services.WebApi.BankAccount
 				yield break;
 			}
 
-			var addGroup = new StringBuilder("?");
-			QueryParameterHelper.AddQueryParameter(addGroup, "groupId", groupId?.ToString());
-			QueryParameterHelper.AddQueryParameter(addGroup, "groupGuid", groupGuid?.ToString());
+			var query = new StringBuilder("?");
+			QueryParameterHelper.AddQueryParameter(query, "groupId", groupId?.ToString());
+			QueryParameterHelper.AddQueryParameter(query, "groupGuid", groupGuid?.ToString());
 
-			await foreach (var result in PagableEndpointHelper.PageResultAsync<BankAccountDto>(_webApiService, _httpClient, $"api/v1/bankAccount{addGroup}", page, pageSize, true, default))
+			await foreach (var result in PagableEndpointHelper.PageResultAsync<BankAccountDto>(_webApiService, _httpClient, $"api/v1/bankAccount{query}", page, pageSize, true, default))
 			{
 				yield return result;
 			}

@@ -62,9 +62,7 @@ public class GenericFieldEndpoint
             genericFields.AddRange(page.Item!.Results);
         }
 
-        var combinations = GetUniqueCombinations(genericFields).ToList();
-
-        return combinations;
+        return GetUniqueCombinations(genericFields).ToList();
     }
 
 
@@ -73,25 +71,25 @@ public class GenericFieldEndpoint
         // Precompute a list of every distinct ID in each dimension
 
         HashSet<int> allGroupIds = new HashSet<int>(instances.SelectMany(i => i.GroupIds));
-        HashSet<int> allOtherIds = new HashSet<int>(instances.SelectMany(i => i.RoleIds));
-        HashSet<int> allThirdIds = new HashSet<int>(instances.SelectMany(i => i.TypeIds));
+        HashSet<int> allRoleIds = new HashSet<int>(instances.SelectMany(i => i.RoleIds));
+        HashSet<int> allTypeIds = new HashSet<int>(instances.SelectMany(i => i.TypeIds));
 
         // Now generate combos of each possible group and subgroup, using 0 as a wildcard for ID
         var combinations =
-            from g_id in allGroupIds.DefaultIfEmpty() // .DefaultIfEmpty() gives us a single `0` entry if allGroupIds is empty
-            from r_id in allOtherIds.DefaultIfEmpty()
-            from t_id in allThirdIds.DefaultIfEmpty()
-            select (g_id, r_id, t_id);
+            from groupId in allGroupIds.DefaultIfEmpty() // .DefaultIfEmpty() gives us a single `0` entry if allGroupIds is empty
+            from roleId in allRoleIds.DefaultIfEmpty()
+            from typeId in allTypeIds.DefaultIfEmpty()
+            select (groupId, roleId, typeId);
 
         foreach (var combination in combinations)
         {
             // matches no groups OR exact group
             int count = instances.Count(i =>
-                (combination.g_id == 0 || i.GroupIds.Contains(combination.g_id)) &&
-                (combination.r_id == 0 || i.RoleIds.Contains(combination.r_id)) &&
-                (combination.t_id == 0 || i.TypeIds.Contains(combination.t_id)));
+                (combination.groupId == 0 || i.GroupIds.Contains(combination.groupId)) &&
+                (combination.roleId == 0 || i.RoleIds.Contains(combination.roleId)) &&
+                (combination.typeId == 0 || i.TypeIds.Contains(combination.typeId)));
 
-            yield return new GenericFieldListCount(combination.g_id, combination.r_id, combination.t_id, count);
+            yield return new GenericFieldListCount(combination.groupId, combination.roleId, combination.typeId, count);
         }
     }
 

@@ -55,15 +55,15 @@ namespace SytaZo.Shared.Services.WebApi.Logging
             await _webApiService.RefreshIfNessesaryAsync();
 
             var content = new StringContent(System.Text.Json.JsonSerializer.Serialize(syslog, _serializerOptions), Encoding.UTF8, "application/json");
-            HttpResponseMessage httpResponseMessage = await _httpClient.PostAsync($"api/v1/systemlog", content);
+            HttpResponseMessage response = await _httpClient.PostAsync($"api/v1/systemlog", content);
 
-            string httpRespnoseSrting = await httpResponseMessage.Content.ReadAsStringAsync();
+            string responseText = await response.Content.ReadAsStringAsync();
 
-            if (!httpResponseMessage.IsSuccessStatusCode)
-                return new Result<Guid?>(false, null, httpRespnoseSrting, httpResponseMessage.StatusCode);
+            if (!response.IsSuccessStatusCode)
+                return new Result<Guid?>(false, null, responseText, response.StatusCode);
 
-            Guid guid = Guid.Parse(httpRespnoseSrting.Replace("\"", string.Empty).Replace("'", string.Empty));
-            return new Result<Guid?>(true, guid, string.Empty, httpResponseMessage.StatusCode);
+            Guid guid = Guid.Parse(responseText.Replace("\"", string.Empty).Replace("'", string.Empty));
+            return new Result<Guid?>(true, guid, string.Empty, response.StatusCode);
         }
     }
 }

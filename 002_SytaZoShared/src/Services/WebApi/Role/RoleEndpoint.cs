@@ -26,15 +26,15 @@ public class RoleEndpoint
         _serializerOptions = serializerOptions;
     }
 
-    public async IAsyncEnumerable<Result<PaginatedResponse<RoleDto>>> ListTypesInGroupsAsync(IEnumerable<int> groupIds, int page = 0, int pageSize = 100)
+    public async IAsyncEnumerable<Result<PaginatedResponse<RoleDto>>> ListRolesInGroupsAsync(IEnumerable<int> groupIds, int page = 0, int pageSize = 100)
     {
-        await foreach (var item in ListTypesAsync(null, null, groupIds, null, null, page, pageSize))
+        await foreach (var item in ListRolesAsync(null, null, groupIds, null, null, page, pageSize))
         {
             yield return item;
         }
     }
 
-    public async IAsyncEnumerable<Result<PaginatedResponse<RoleDto>>> ListTypesAsync(
+    public async IAsyncEnumerable<Result<PaginatedResponse<RoleDto>>> ListRolesAsync(
         IEnumerable<int>? roleIds = null,
         IEnumerable<int>? typeIds = null,
         IEnumerable<int>? groupIds = null,

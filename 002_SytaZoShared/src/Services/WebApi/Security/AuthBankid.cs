@@ -46,26 +46,20 @@ namespace SytaZo.Shared.Services.WebApi.Security
             var credentials = new BankIdCredentials(ssn);
             var content = new StringContent(JsonSerializer.Serialize(credentials, _serializerOptions), Encoding.UTF8, "application/json");
 
-            var result = await ResultHandler.HandleResultAsync<BankIdReference>(
+            return await ResultHandler.HandleResultAsync<BankIdReference>(
                 await _httpClient.PostAsync("api/v1/security/Bankidtoken/NewOrder", content));
-
-            return result;
         }
 
         public async Task<Result<IList<string>>> GetQrCodeDatasAsync(Guid reference, int count = 120)
         {
-            var result = await ResultHandler.HandleResultAsync<IList<string>>(
+            return await ResultHandler.HandleResultAsync<IList<string>>(
                 await _httpClient.GetAsync($"api/v1/security/bankidtoken/QrCodes?reference={reference}&count={count}"));
-
-            return result;
         }
 
         public async Task<Result<IList<SlimUser>>> GetStatusAsync(Guid reference)
         {
-            var result = await ResultHandler.HandleResultAsync<IList<SlimUser>>(
+            return await ResultHandler.HandleResultAsync<IList<SlimUser>>(
                 await _httpClient.GetAsync($"api/v1/security/bankidtoken/Status?reference={reference}"));
-
-            return result;
         }
         public async Task<Result<Jwt>> LoginAsync(Guid reference, int? userId, int? contactId)
         {

@@ -9,7 +9,7 @@ using SytaZo.Shared.Api.Security;
 
 namespace SytaZo.Shared.Services.WebApi.Security;
 
-public class Refresh
+public class RefreshEndpoint
 {
     private readonly HttpClient _httpClient;
     private readonly NavigationManager _navigationmanager;
@@ -18,7 +18,7 @@ public class Refresh
     private readonly JsonSerializerOptions _serializerOptions;
     private DateTime _lastRefresh;
 
-    public Refresh(WebApiService webApiService, HttpClient httpClient, NavigationManager navigationmanager, ICookieService cookieService, JsonSerializerOptions serializerOptions)
+    public RefreshEndpoint(WebApiService webApiService, HttpClient httpClient, NavigationManager navigationmanager, ICookieService cookieService, JsonSerializerOptions serializerOptions)
     {
         _webApiService = webApiService;
         _httpClient = httpClient;

@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
-namespace SytaZo.Shared.Api.Event;
+namespace SytaZo.Shared.Api.Activity;
 
 public class ActivityPatch : Patchable
 {
@@ -13,7 +13,7 @@ public class ActivityPatch : Patchable
         set
         {
             _parentActivityId = value;
-            AddDirtyProperty("ParentActivityId");
+            AddDirtyProperty(nameof(ParentActivityId));
         }
     }
 
@@ -24,7 +24,7 @@ public class ActivityPatch : Patchable
         set
         {
             _typeId = value;
-            AddDirtyProperty("TypeId");
+            AddDirtyProperty(nameof(TypeId));
         }
     }
 
@@ -35,7 +35,7 @@ public class ActivityPatch : Patchable
         set
         {
             _groupId = value;
-            AddDirtyProperty("GroupId");
+            AddDirtyProperty(nameof(GroupId));
         }
     }
 
@@ -46,7 +46,7 @@ public class ActivityPatch : Patchable
         set
         {
             _addressId = value;
-            AddDirtyProperty("AddressId");
+            AddDirtyProperty(nameof(AddressId));
         }
     }
 
@@ -57,7 +57,7 @@ public class ActivityPatch : Patchable
         set
         {
             _maxParticipants = value;
-            AddDirtyProperty("MaxParticipants");
+            AddDirtyProperty(nameof(MaxParticipants));
         }
     }
 
@@ -68,7 +68,7 @@ public class ActivityPatch : Patchable
         set
         {
             _allowStandby = value;
-            AddDirtyProperty("AllowStandby");
+            AddDirtyProperty(nameof(AllowStandby));
         }
     }
 
@@ -79,7 +79,7 @@ public class ActivityPatch : Patchable
         set
         {
             _isActive = value;
-            AddDirtyProperty("IsActive");
+            AddDirtyProperty(nameof(IsActive));
         }
     }
 
@@ -90,7 +90,7 @@ public class ActivityPatch : Patchable
         set
         {
             _name = value;
-            AddDirtyProperty("Name");
+            AddDirtyProperty(nameof(Name));
         }
     }
 
@@ -101,7 +101,7 @@ public class ActivityPatch : Patchable
         set
         {
             _translatedDescription = value;
-            AddDirtyProperty("TranslatedDescription");
+            AddDirtyProperty(nameof(TranslatedDescription));
         }
     }
 
@@ -112,7 +112,7 @@ public class ActivityPatch : Patchable
         set
         {
             _startDate = value;
-            AddDirtyProperty("StartDate");
+            AddDirtyProperty(nameof(StartDate));
         }
     }
 
@@ -123,7 +123,7 @@ public class ActivityPatch : Patchable
         set
         {
             _endDate = value;
-            AddDirtyProperty("EndDate");
+            AddDirtyProperty(nameof(EndDate));
         }
     }
 
@@ -134,7 +134,7 @@ public class ActivityPatch : Patchable
         set
         {
             _registrationStart = value;
-            AddDirtyProperty("RegistrationStart");
+            AddDirtyProperty(nameof(RegistrationStart));
         }
     }
 
@@ -145,7 +145,7 @@ public class ActivityPatch : Patchable
         set
         {
             _registrationEnd = value;
-            AddDirtyProperty("RegistrationEnd");
+            AddDirtyProperty(nameof(RegistrationEnd));
         }
     }
 
@@ -156,7 +156,7 @@ public class ActivityPatch : Patchable
         set
         {
             _lastPayDate = value;
-            AddDirtyProperty("LastPayDate");
+            AddDirtyProperty(nameof(LastPayDate));
         }
     }
 
@@ -167,7 +167,7 @@ public class ActivityPatch : Patchable
         set
         {
             _publicFrom = value;
-            AddDirtyProperty("PublicFrom");
+            AddDirtyProperty(nameof(PublicFrom));
         }
     }
 
@@ -178,7 +178,7 @@ public class ActivityPatch : Patchable
         set
         {
             _publicTo = value;
-            AddDirtyProperty("PublicTo");
+            AddDirtyProperty(nameof(PublicTo));
         }
     }
 
