@@ -148,7 +148,7 @@ public class BankId : ComponentBase, IDisposable
                                             __builder5.AddComponentParameter(69, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => Login(user))));
                                             __builder5.AddComponentParameter(70, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
                                             __builder5.AddComponentParameter(71, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
-                                            __builder5.AddComponentParameter(72, "StartIcon", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M11,7L9.6,8.4l2.6,2.6H2v2h10.2l-2.6,2.6L11,17l5-5L11,7z M20,19h-8v2h8c1.1,0,2-0.9,2-2V5c0-1.1-0.9-2-2-2h-8v2h8V19z\"/></g>"));
+                                            __builder5.AddComponentParameter(72, "StartIcon", Icons.Material.Filled.Login);
                                             __builder5.AddComponentParameter(73, "class", "rz-ml-auto");
                                             __builder5.AddAttribute(74, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder6) => {
                                                     __builder6.AddContent(75, " Logga in");

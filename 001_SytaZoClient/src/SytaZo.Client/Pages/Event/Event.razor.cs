@@ -99,7 +99,7 @@ namespace SytaZo.Client.Pages.Event
             {
                 header.OpenComponent<MudIconButton>(10);
                 header.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(GoToEventList)));
-                header.AddComponentParameter(12, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M20 11H7.83l5.59-5.59L12 4l-8 8 8 8 1.41-1.41L7.83 13H20v-2z\"/>");
+                header.AddComponentParameter(12, "Icon", Icons.Material.Outlined.ArrowBack);
                 header.AddComponentParameter(13, "Variant", Variant.Filled);
                 header.AddComponentParameter(14, "DropShadow", false);
                 header.AddComponentParameter(15, "Color", Color.Default);

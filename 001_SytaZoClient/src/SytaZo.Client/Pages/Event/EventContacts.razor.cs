@@ -540,14 +540,14 @@ public class EventContacts : ComponentBase
             if (context.Item.IsConfirmed)
             {
                 b.OpenComponent<MudIcon>(136);
-                b.AddAttribute(137, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41L9 16.17z\"/>");
+                b.AddAttribute(137, "Icon", Icons.Material.Outlined.Check);
                 b.AddAttribute(138, "Color", Color.Success);
                 b.CloseComponent();
             }
             else if (context.Item.PriceRange != null)
             {
                 b.OpenComponent<MudIcon>(139);
-                b.AddAttribute(140, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12 19 6.41z\"/>");
+                b.AddAttribute(140, "Icon", Icons.Material.Outlined.Close);
                 b.AddAttribute(141, "Color", Color.Error);
                 b.CloseComponent();
             }

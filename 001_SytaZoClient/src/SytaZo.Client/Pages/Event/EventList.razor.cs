@@ -293,14 +293,14 @@ namespace SytaZo.Client.Pages.Event
                     if (context.Item.IsPublished)
                     {
                         cell.OpenComponent<MudIcon>(59);
-                        cell.AddComponentParameter(60, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41L9 16.17z\"/>");
+                        cell.AddComponentParameter(60, "Icon", Icons.Material.Outlined.Check);
                         cell.AddComponentParameter(61, "Color", Color.Success);
                         cell.CloseComponent();
                         return;
                     }
 
                     cell.OpenComponent<MudIcon>(62);
-                    cell.AddComponentParameter(63, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12 19 6.41z\"/>");
+                    cell.AddComponentParameter(63, "Icon", Icons.Material.Outlined.Close);
                     cell.AddComponentParameter(64, "Color", Color.Error);
                     cell.CloseComponent();
                 }));
@@ -368,7 +368,7 @@ namespace SytaZo.Client.Pages.Event
                             tooltip.OpenComponent<MudIconButton>(111);
                             tooltip.AddComponentParameter(112, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => this.OpenCopyEvent(context.Item.EventId, context.Item.GroupName))));
                             tooltip.AddComponentParameter(113, "Size", Size.Small);
-                            tooltip.AddComponentParameter(114, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M16 1H4c-1.1 0-2 .9-2 2v14h2V3h12V1zm3 4H8c-1.1 0-2 .9-2 2v14c0 1.1.9 2 2 2h11c1.1 0 2-.9 2-2V7c0-1.1-.9-2-2-2zm0 16H8V7h11v14z\"/>");
+                            tooltip.AddComponentParameter(114, "Icon", Icons.Material.Filled.ContentCopy);
                             tooltip.AddComponentParameter(115, "Color", Color.Primary);
                             tooltip.AddComponentParameter(116, "aria-label", "Kopiera");
                             tooltip.CloseComponent();

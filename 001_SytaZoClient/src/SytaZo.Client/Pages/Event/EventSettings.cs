@@ -48,9 +48,9 @@ public class EventSettings : ComponentBase
     
     private FormEnum _currentForm { get; set; } = FormEnum.None;
 
-    private const string EditIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.39-.39-1.02-.39-1.41 0l-1.83 1.83 3.75 3.75 1.83-1.83z\"/>";
-    private const string SaveIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41L9 16.17z\"/>";
-    private const string CancelIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12 19 6.41z\"/>";
+    private const string EditIcon = Icons.Material.Filled.Edit;
+    private const string SaveIcon = Icons.Material.Outlined.Check;
+    private const string CancelIcon = Icons.Material.Outlined.Close;
 
     protected override async Task OnInitializedAsync()
     {

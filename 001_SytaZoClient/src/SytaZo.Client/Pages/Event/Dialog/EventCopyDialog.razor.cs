@@ -232,7 +232,7 @@ public class EventCopyDialog : ComponentBase
             actionsBuilder.OpenComponent<MudButton>(51);
             actionsBuilder.AddComponentParameter(52, "Variant", Variant.Filled);
             actionsBuilder.AddComponentParameter(53, "Color", Color.Primary);
-            actionsBuilder.AddComponentParameter(54, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M9 16.17L4.83 12l-1.42 1.41L9 19 21 7l-1.41-1.41L9 16.17z\"/>");
+            actionsBuilder.AddComponentParameter(54, "StartIcon", Icons.Material.Outlined.Check);
             actionsBuilder.AddComponentParameter(55, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyEvent));
             actionsBuilder.AddComponentParameter(56, "ButtonType", ButtonType.Button);
             actionsBuilder.AddComponentParameter(57, "Disabled", _form?.IsValid == false);
@@ -244,7 +244,7 @@ public class EventCopyDialog : ComponentBase
 
             actionsBuilder.OpenComponent<MudButton>(61);
             actionsBuilder.AddComponentParameter(62, "Variant", Variant.Filled);
-            actionsBuilder.AddComponentParameter(63, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M19 6.41L17.59 5 12 10.59 6.41 5 5 6.41 10.59 12 5 17.59 6.41 19 12 13.41 17.59 19 19 17.59 13.41 12 19 6.41z\"/>");
+            actionsBuilder.AddComponentParameter(63, "StartIcon", Icons.Material.Outlined.Close);
             actionsBuilder.AddComponentParameter(64, "DropShadow", false);
             actionsBuilder.AddComponentParameter(65, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Close));
             actionsBuilder.AddAttribute(66, "ChildContent", (RenderFragment)(buttonBuilder =>
