@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace SytaZo.Client.Pages._0_DEV_TEST.InternalTraining
 {
-    public class Eventcallbacks : ComponentBase
+    public class EventCallbacks : ComponentBase
     {
         [Parameter, EditorRequired]
         public int StartValue { get; set; }
