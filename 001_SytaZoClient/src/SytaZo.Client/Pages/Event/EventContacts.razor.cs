@@ -27,12 +27,12 @@ public class EventContacts : ComponentBase
     private record GridModel(int ContactId, string FirstName, string LastName, string IdentityNumber, string PrimaryEmail,
         string PrimaryPhone, string Role, bool IsConfirmed, string PriceRange, string Amount, string AmountPaid, DateTime? DatePaid, bool HasError, string ErrorDetails, IDictionary<int, List<GenericFieldValueDto>> GenericFields);
 
-    private class ListModel
+    private class RoleTab
     {
         public string RoleTypeIdentifier { get; set; }
         public int? RoleTypeId { get; set; }
         public int Count { get; set; }
-        public Color BtnStyle { get; set; }
+        public Color ButtonColor { get; set; }
     }
 
     MudDataGrid<GridModel> _mudGrid;
@@ -55,7 +55,7 @@ public class EventContacts : ComponentBase
     int _pageNumber = 0;
     int[] _pageSizeChoices = new[] { 100, 250, 500, 1000 };
 
-    private string _currentList = "role_event_participant";
+    private string _currentRoleTypeIdentifier = "role_event_participant";
 
     private bool _gridIsReadyToLoadFirstData = false;
 
@@ -67,14 +67,14 @@ public class EventContacts : ComponentBase
         if(!firstRender)
             return;
         
-        var res = await _webApiService.Type.ListTypesAsync(identifiers: new []{"role_event_participant", "role_event_leader"}).GetPageAsync();
+        var roleTypes = await _webApiService.Type.ListTypesAsync(identifiers: new []{"role_event_participant", "role_event_leader"}).GetPageAsync();
 
-        _list.First(a => a.RoleTypeIdentifier == "role_event_participant").RoleTypeId = res.Items.Where(a => a.Identifier == "role_event_participant").First().Id;
-        _list.First(a => a.RoleTypeIdentifier == "role_event_leader").RoleTypeId = res.Items.Where(a => a.Identifier == "role_event_leader").First().Id;
-        foreach (var l in _list)
+        _roleTabs.First(a => a.RoleTypeIdentifier == "role_event_participant").RoleTypeId = roleTypes.Items.Where(a => a.Identifier == "role_event_participant").First().Id;
+        _roleTabs.First(a => a.RoleTypeIdentifier == "role_event_leader").RoleTypeId = roleTypes.Items.Where(a => a.Identifier == "role_event_leader").First().Id;
+        foreach (var tab in _roleTabs)
         {
-            var lPage = await LoadParticipantCountAsync(Event.EventId, l.RoleTypeId);
-            l.Count = lPage.TotalCount;
+            var countPage = await LoadParticipantCountAsync(Event.EventId, tab.RoleTypeId);
+            tab.Count = countPage.TotalCount;
         }
         
         _gridIsReadyToLoadFirstData = true;
@@ -82,16 +82,16 @@ public class EventContacts : ComponentBase
         await InvokeAsync(StateHasChanged);
     }
 
-    public async Task ChangeTab(string data, int tabIndex)
+    public async Task ChangeTab(string roleTypeIdentifier, int tabIndex)
     {
-        _currentList = data;
+        _currentRoleTypeIdentifier = roleTypeIdentifier;
 
-        foreach (var l in _list)
+        foreach (var tab in _roleTabs)
         {
-            l.BtnStyle = Color.Default;
+            tab.ButtonColor = Color.Default;
         }
 
-        _list[tabIndex].BtnStyle = Color.Primary;
+        _roleTabs[tabIndex].ButtonColor = Color.Primary;
 
         await _mudGrid.ReloadServerData();
     }
@@ -113,7 +113,7 @@ public class EventContacts : ComponentBase
         
         UpdateSortValues(state);
         
-        var roleTypeId = _list.First(a => a.RoleTypeIdentifier == _currentList).RoleTypeId;
+        var roleTypeId = _roleTabs.First(a => a.RoleTypeIdentifier == _currentRoleTypeIdentifier).RoleTypeId;
         
         _gridData = new List<GridModel>();
         var loadedPage = await LoadParticipantsAsync(Event.EventId, roleTypeId, state, state.PageSize);
@@ -131,7 +131,7 @@ public class EventContacts : ComponentBase
             var genericFieldsPage = LoadContactGenericFieldsAsync(contactIds, Event.GroupId);
 
             await Task.WhenAll(contactsPage, eventClaimsPage, priceRangePage, genericFieldsPage);
-            _gridData = SyntensizeItems(loadedPage, contactsPage.Result, eventClaimsPage.Result, priceRangePage.Result, genericFieldsPage.Result);
+            _gridData = SynthesizeItems(loadedPage, contactsPage.Result, eventClaimsPage.Result, priceRangePage.Result, genericFieldsPage.Result);
         }
 
         IEnumerable<GridModel> gridData = _gridData.AsQueryable();
@@ -192,8 +192,8 @@ public class EventContacts : ComponentBase
         _orderByRules.Clear();
         foreach (var sort in state.SortDefinitions)
         {
-            var cc = _mudGrid.GetColumnByPropertyName(sort.SortBy);
-            _orderByRules[(string)cc.Tag] = true;
+            var column = _mudGrid.GetColumnByPropertyName(sort.SortBy);
+            _orderByRules[(string)column.Tag] = true;
             _orderByRules["_orderByDecending"] = sort.Descending;
         }
     }
@@ -212,7 +212,7 @@ public class EventContacts : ComponentBase
         await _mudGrid.ReloadServerData();
     }
 
-    private IList<GridModel> SyntensizeItems(
+    private IList<GridModel> SynthesizeItems(
         SinglePageResult<ParticipantDto> loadedPage,
         SinglePageResult<ContactDto> contactsPage,
         SinglePageResult<EventClaimDto> eventClaimsPage,
@@ -225,7 +225,7 @@ public class EventContacts : ComponentBase
             .Select(gf => (gf.GenericField.Id, gf.GenericField.TranslatedName))
             .ToList();
 
-        IList<GridModel> res = new List<GridModel>();
+        IList<GridModel> gridModels = new List<GridModel>();
 
         foreach(var participant in loadedPage.Items)
         {
@@ -266,10 +266,10 @@ public class EventContacts : ComponentBase
                 error,
                 gfs);
 
-            res.Add(gridModel);
+            gridModels.Add(gridModel);
         }
 
-        return res;
+        return gridModels;
     }
 
 
@@ -435,18 +435,18 @@ public class EventContacts : ComponentBase
         builder.CloseComponent();
     }
 
-    private void RenderTabButton(RenderTreeBuilder builder, int tabIndex, string data, string label)
+    private void RenderTabButton(RenderTreeBuilder builder, int tabIndex, string roleTypeIdentifier, string label)
     {
         builder.OpenRegion(tabIndex);
         builder.OpenComponent<MudButton>(0);
-        builder.AddAttribute(1, "Color", _list[tabIndex].BtnStyle);
+        builder.AddAttribute(1, "Color", _roleTabs[tabIndex].ButtonColor);
         builder.AddAttribute(2, "Variant", Variant.Text);
         builder.AddAttribute(3, "Size", Size.Medium);
-        builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeTab(data, tabIndex)));
+        builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ChangeTab(roleTypeIdentifier, tabIndex)));
         builder.AddAttribute(5, "ChildContent", (RenderFragment)(b =>
         {
             b.AddContent(6, label + " (");
-            b.AddContent(7, _list[tabIndex].Count);
+            b.AddContent(7, _roleTabs[tabIndex].Count);
             b.AddContent(8, ")");
         }));
         builder.CloseComponent();
@@ -633,10 +633,10 @@ public class EventContacts : ComponentBase
 
 
 
-    readonly List<EventContacts.ListModel> _list =
+    readonly List<RoleTab> _roleTabs =
     [
-        new ListModel { RoleTypeIdentifier = "" },
-        new ListModel { RoleTypeIdentifier = "role_event_participant", BtnStyle = Color.Primary },
-        new ListModel { RoleTypeIdentifier = "role_event_leader" },
+        new RoleTab { RoleTypeIdentifier = "" },
+        new RoleTab { RoleTypeIdentifier = "role_event_participant", ButtonColor = Color.Primary },
+        new RoleTab { RoleTypeIdentifier = "role_event_leader" },
     ];
 }

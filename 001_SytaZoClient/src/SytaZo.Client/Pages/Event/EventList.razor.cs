@@ -41,7 +41,7 @@ namespace SytaZo.Client.Pages.Event
             
         #endregion
         
-        protected override async Task OnAfterRenderAsync(Boolean firstRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             // Call base
             await base.OnAfterRenderAsync(firstRender);
@@ -75,7 +75,7 @@ namespace SytaZo.Client.Pages.Event
                 this._orderByRules.TryGetValue("PublicFrom", out var orderByPublicFromDate);
                 this._orderByRules.TryGetValue("PublicTo", out var orderByPublicToDate);
                 var orderByDefault = !(orderByGroupName || orderByPublicFromDate || orderByPublicToDate);
-                this._orderByRules.TryGetValue("_orderByDecending", out var orderByDecending);
+                this._orderByRules.TryGetValue("_orderByDecending", out var orderByDescending);
 
             #endregion
 
@@ -84,7 +84,7 @@ namespace SytaZo.Client.Pages.Event
                 // Fetch the Event page ascync
                 var page = await this._webApiService.Event.ListEventsAsync(
                                                                     groupNameContains: searchGroupName,
-                                                                    orderByDescending: orderByDecending,
+                                                                    orderByDescending: orderByDescending,
                                                                     orderByGroupName: orderByGroupName,
                                                                     orderByPublishFrom: orderByPublicFromDate,
                                                                     orderByPublishedTo: orderByPublicToDate,
@@ -102,7 +102,7 @@ namespace SytaZo.Client.Pages.Event
                 var summary = await this._webApiService.Reports.GetEventSummaryAsync(eventIds: eventIds);
                 
                 // Map into the grid models
-                this._eventList = this.SynthensizeGrid(page, groupPage, summary);
+                this._eventList = this.SynthesizeGrid(page, groupPage, summary);
                 this._totalEventCount = page.TotalCount;
             
             #endregion
@@ -117,15 +117,15 @@ namespace SytaZo.Client.Pages.Event
             };
         }
         
-        private IList<EventGridModel> SynthensizeGrid(SinglePageResult<EventDto> page, SinglePageResult<GroupDto> groupPage, Result<IList<EventSummaryDto>> summary)
+        private IList<EventGridModel> SynthesizeGrid(SinglePageResult<EventDto> page, SinglePageResult<GroupDto> groupPage, Result<IList<EventSummaryDto>> summary)
         {
             var grid = new List<EventGridModel>();
             foreach (var dto in page.Items)
             {
                 var group = groupPage.Items.FirstOrDefault(g => g.Id == dto.GroupId);
         
-                var parentGroupName = group.Path.Replace($"/{group.Name}", "");
-                var parentGroupmName = parentGroupName.Substring(parentGroupName.LastIndexOf('/') + 1);
+                var parentGroupPath = group.Path.Replace($"/{group.Name}", "");
+                var parentGroupName = parentGroupPath.Substring(parentGroupPath.LastIndexOf('/') + 1);
                 
                 var participantsCount = 0;
                 var leaderCount = 0;
@@ -144,7 +144,7 @@ namespace SytaZo.Client.Pages.Event
                     EventId: dto.EventId,
                     GroupId: dto.GroupId,
                     GroupName: group.Name,
-                    ParentGroupName: parentGroupmName,
+                    ParentGroupName: parentGroupName,
                     IsPublished: dto.IsActive ?? false,
                     PublicFrom: dto.PublicFromDate,
                     PublicTo: dto.PublicToDate,
@@ -176,7 +176,7 @@ namespace SytaZo.Client.Pages.Event
             }
         }
 
-        public async Task OpenCopyEvent(Int32 eventId, String eventName)
+        public async Task OpenCopyEvent(int eventId, string eventName)
         {
             DialogParameters<EventCopyDialog> dialogParameters = new DialogParameters<EventCopyDialog>();
                 
@@ -186,7 +186,7 @@ namespace SytaZo.Client.Pages.Event
             var shortName = eventName.Length > 25 ? eventName.Substring(0, 23) + "..." : eventName;
 
             var dialogResult = await this._dialogService.ShowAsync<EventCopyDialog>($"Kopiera \"{shortName}\"", dialogParameters);
-            var eventCopiedId = await dialogResult.GetReturnValueAsync<Int32>();
+            var eventCopiedId = await dialogResult.GetReturnValueAsync<int>();
 
             if(eventCopiedId > 0) {
                 this._navigationManager.NavigateTo($"/backend/event/{eventCopiedId}", false);
@@ -383,15 +383,15 @@ namespace SytaZo.Client.Pages.Event
         #endregion
 
         public record EventGridModel(
-            Int32 EventId,
-            Int32 GroupId,
-            String GroupName,
-            String ParentGroupName,
-            Boolean IsPublished,
+            int EventId,
+            int GroupId,
+            string GroupName,
+            string ParentGroupName,
+            bool IsPublished,
             DateTime? PublicFrom,
             DateTime? PublicTo,
-            Int32 Participants,
-            Int32 Volunteers,
-            Int32 StandBys);
+            int Participants,
+            int Volunteers,
+            int StandBys);
     }
 }

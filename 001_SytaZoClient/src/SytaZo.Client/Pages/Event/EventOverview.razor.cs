@@ -49,15 +49,15 @@ public partial class EventOverview : ComponentBase
 
     protected async Task LoadOverview()
     {
-        var registerRequest = await _webApiService.Reports.GetEventSummaryAsync([Event.EventId]);
+        var summaryResult = await _webApiService.Reports.GetEventSummaryAsync([Event.EventId]);
         var result = await _webApiService.Reports.GetEventDailyStatisticsAsync(Event.EventId);
 
-        if (!registerRequest.Success)
+        if (!summaryResult.Success)
         {
             return;
         }
 
-        var summary = registerRequest.Item.First();
+        var summary = summaryResult.Item.First();
         string standbys = "0";
         int totalCount = 0;
         int totalConfirmedCount = 0;
@@ -77,31 +77,31 @@ public partial class EventOverview : ComponentBase
         _roleModels = new();
         foreach (RoleDto item in pagedRoles.Items.OrderBy(a => a.TranslatedName))
         {
-            var hasValue = roles.First(a => a.RoleId == item.Id);
+            var roleSummary = roles.First(a => a.RoleId == item.Id);
 
             var isStandby = summary.RoleTypes.First(a => a.Role.Any(c => c.RoleId == item.Id)).TypeIdentifier == "role_event_standby";
-            var hasPriceRanges = hasValue.PriceRange.Count() > 0;
+            var hasPriceRanges = roleSummary.PriceRange.Count() > 0;
 
             _roleModels.Add(new RoleModel(
                 item.Id,
                 item.TranslatedName,
-                hasValue.Max is null ? "-" : hasValue.Max.ToString(),
-                !hasPriceRanges ? "-" : hasValue.ConfirmedCount.ToString(),
-                !hasPriceRanges ? "-" : hasValue.NonConfirmedCount.ToString(),
-                hasValue.Count,
-                hasValue.SpotsLeft is null ? "-" : hasValue.SpotsLeft.ToString(),
+                roleSummary.Max is null ? "-" : roleSummary.Max.ToString(),
+                !hasPriceRanges ? "-" : roleSummary.ConfirmedCount.ToString(),
+                !hasPriceRanges ? "-" : roleSummary.NonConfirmedCount.ToString(),
+                roleSummary.Count,
+                roleSummary.SpotsLeft is null ? "-" : roleSummary.SpotsLeft.ToString(),
                 false
             ));
 
             if (isStandby)
             {
-                standbys = hasValue.Count.ToString();
+                standbys = roleSummary.Count.ToString();
             }
             else if(hasPriceRanges)
             {
-                totalCount += hasValue.Count;
-                totalConfirmedCount += hasValue.ConfirmedCount;
-                totalNonConfirmedCount += hasValue.NonConfirmedCount;
+                totalCount += roleSummary.Count;
+                totalConfirmedCount += roleSummary.ConfirmedCount;
+                totalNonConfirmedCount += roleSummary.NonConfirmedCount;
             }
         }
 
@@ -115,9 +115,9 @@ public partial class EventOverview : ComponentBase
 
         List<EventSummaryPriceRangeDto> priceRanges = new List<EventSummaryPriceRangeDto>();
 
-        foreach (var type in roles)
+        foreach (var role in roles)
         {
-            priceRanges.AddRange(type.PriceRange);
+            priceRanges.AddRange(role.PriceRange);
         }
         
         int[] roleIdListArray = roles.Select(a => a.RoleId).ToArray();
@@ -126,13 +126,13 @@ public partial class EventOverview : ComponentBase
         _priceRangeModels = new();
         foreach (PriceRangeDto item in pagedRange.Items.OrderBy(a => a.TranslatedName))
         {
-            var summeryRange = priceRanges.First(a => a.PriceRangeId == item.Id);
+            var priceRangeSummary = priceRanges.First(a => a.PriceRangeId == item.Id);
             var hasPrice = item.PriceRangeMax is not null;
             var priceRange = new PriceRangeModel(item.Id, item.TranslatedName, item.Role.TranslatedName,
                 item.StartDate is null ? "" : Convert.ToDateTime(item.StartDate).ToShortDateString(),
                 item.EndDate is null ? "" : Convert.ToDateTime(item.EndDate).ToShortDateString(), item.ActivationCode,
-                $"{item.Amount:N2}", item.PriceRangeMax is null ? "-" : item.PriceRangeMax.ToString(), summeryRange.Count,
-                item.PriceRangeMax is null ? "-" : summeryRange.SpotsLeft.ToString());
+                $"{item.Amount:N2}", item.PriceRangeMax is null ? "-" : item.PriceRangeMax.ToString(), priceRangeSummary.Count,
+                item.PriceRangeMax is null ? "-" : priceRangeSummary.SpotsLeft.ToString());
             
             _priceRangeModels.Add(priceRange);
         }
@@ -140,9 +140,9 @@ public partial class EventOverview : ComponentBase
 
     protected async Task LoadGraph()
     {
-        var register = await _webApiService.Reports.GetEventDailyStatisticsAsync(Event.EventId);
+        var statistics = await _webApiService.Reports.GetEventDailyStatisticsAsync(Event.EventId);
 
-        if (!register.Success)
+        if (!statistics.Success)
         {
             return;
         }
@@ -151,7 +151,7 @@ public partial class EventOverview : ComponentBase
 
         IList<string> allDates = new List<string>();
 
-        foreach (var series in register.Item.Statistics)
+        foreach (var series in statistics.Item.Statistics)
         {
             var seriesName = series.Name;
             IList<double> countList = new List<double>();

@@ -44,7 +44,7 @@ public class EventSettings : ComponentBase
     /// Callback for when Even has been updated
     /// </summary>
     [Parameter, EditorRequired]
-    public EventCallback<String > OnUpdate { get; set; }
+    public EventCallback<string> OnUpdate { get; set; }
     
     private FormEnum _currentForm { get; set; } = FormEnum.None;
 
@@ -175,13 +175,13 @@ public class EventSettings : ComponentBase
         return _eventSettingModel.StartDate < DateTime.Now ? DateTime.Now : _eventSettingModel.StartDate;
     }
     
-    protected async Task Save(MudForm form, Object model)
+    protected async Task Save(MudForm form, object model)
     {
         await form.Validate();
         if (!form.IsValid)
             return;
         
-        Func<Object, Task<bool>> func = _currentForm switch
+        Func<object, Task<bool>> func = _currentForm switch
         {
             FormEnum.Description => SaveDescription,
             FormEnum.GroupSettings => SaveGroupSettings,
@@ -201,9 +201,9 @@ public class EventSettings : ComponentBase
         }
     }
     
-    protected async Task SaveOld(Object model)
+    protected async Task SaveOld(object model)
     {
-        Func<Object, Task<bool>> func = _currentForm switch
+        Func<object, Task<bool>> func = _currentForm switch
         {
             FormEnum.Description => SaveDescription,
             FormEnum.GroupSettings => SaveGroupSettings,
@@ -768,14 +768,14 @@ public class EventSettings : ComponentBase
     #region Model & validation
     protected class DescriptionItem
     {
-        public String HtmlDescription { get; set; } = string.Empty;
+        public string HtmlDescription { get; set; } = string.Empty;
     }
     
     protected class GroupSettingItem
     {
-        public String Name { get; set; } = string.Empty;
-        public String PublicName { get; set; } = string.Empty;
-        public String PermaLink { get; set; } = string.Empty;
+        public string Name { get; set; } = string.Empty;
+        public string PublicName { get; set; } = string.Empty;
+        public string PermaLink { get; set; } = string.Empty;
     }
     
     protected class EventSettingItem
@@ -785,11 +785,11 @@ public class EventSettings : ComponentBase
         public DateTime? EndDate { get; set; }
         public TimeSpan? EndTime { get; set; }
         public DateTime? LastPaymentDate { get; set; }
-        public String? LocationDescription { get; set; }
-        public String? Latitude { get; set; }
-        public String? Longitude { get; set; }
-        public String? MaxParticipants { get; set; }
-        public Boolean IsPublished { get; set; } = false;
+        public string? LocationDescription { get; set; }
+        public string? Latitude { get; set; }
+        public string? Longitude { get; set; }
+        public string? MaxParticipants { get; set; }
+        public bool IsPublished { get; set; } = false;
         public DateTime? _publishedFrom{ get; set; }
         public DateTime? PublishedFrom { get; set; }
         public DateTime? _publishedTo { get; set; }
@@ -798,7 +798,7 @@ public class EventSettings : ComponentBase
     
     protected class RegistrationTermsItem
     {
-        public String RegistrationTerms { get; set; } = string.Empty;
+        public string RegistrationTerms { get; set; } = string.Empty;
     }
 
     protected enum FormEnum
@@ -812,7 +812,7 @@ public class EventSettings : ComponentBase
     }
 
     // ReSharper disable once InconsistentNaming
-    private readonly FluentValueValidator<String> _eventMaxParticipantsValidator =
+    private readonly FluentValueValidator<string> _eventMaxParticipantsValidator =
         new (x => x.Must(a => string.IsNullOrEmpty(a) || (int.TryParse(a, out int value) && value > 0)).WithMessage("Totalt maxantal behöver vara 1 eller högre. Om eventet inte har något maxantal kan det lämnas tomt."));
     
     // ReSharper disable once InconsistentNaming
@@ -825,24 +825,24 @@ public class EventSettings : ComponentBase
     private RegistrationTermsItem _registrationTermsModel = new();
     
     // ReSharper disable once InconsistentNaming
-    private String _descriptionErrorText = "";
+    private string _descriptionErrorText = "";
     // ReSharper disable once InconsistentNaming
-    private String _groupSettingErrorText = "";
+    private string _groupSettingErrorText = "";
     // ReSharper disable once InconsistentNaming
-    private String _eventSettingErrorText = "";
+    private string _eventSettingErrorText = "";
     // ReSharper disable once InconsistentNaming
-    private String _registrationTermsErrorText = "";
+    private string _registrationTermsErrorText = "";
     
-    private Boolean FormDescriptionSuccess;
+    private bool FormDescriptionSuccess;
     private MudForm FormDescription;
     
-    private Boolean FormGroupSettingsSuccess;
+    private bool FormGroupSettingsSuccess;
     private MudForm FormGroupSettings;
     
-    private Boolean FormEventSettingsSuccess;
+    private bool FormEventSettingsSuccess;
     private MudForm FormEventSettings;
     
-    private Boolean FormRegistrationTermsSuccess;
+    private bool FormRegistrationTermsSuccess;
     private MudForm FormRegistrationTerms;
     #endregion
 }

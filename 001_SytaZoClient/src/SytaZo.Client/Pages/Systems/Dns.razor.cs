@@ -55,15 +55,15 @@ public class Dns : ComponentBase {
             
         }
 
-        var un = await _userService.GetMeAsync();
+        var me = await _userService.GetMeAsync();
         var subdomainSetting = await _webApiService.SettingRow.GetByIdentifierAsync("fundraise_settings", "subdomain");
-        var customSubdomain = await _webApiService.SettingRow.GetByIdentifierAsync("mypages", "mypages_subdomain");
+        var mypagesSubdomain = await _webApiService.SettingRow.GetByIdentifierAsync("mypages", "mypages_subdomain");
 
-        DomainName = un.ClientDomain;
+        DomainName = me.ClientDomain;
 
-        if (customSubdomain.Success && subdomainSetting.Success)
+        if (mypagesSubdomain.Success && subdomainSetting.Success)
         {
-            MypagesDomain = customSubdomain.Item.Setting;
+            MypagesDomain = mypagesSubdomain.Item.Setting;
             SubDomain = subdomainSetting.Item.Setting;
             await GetDNSRecords(DomainName, SubDomain, MypagesDomain);
             return;

@@ -61,13 +61,12 @@ public class EventCopyDialog : ComponentBase
             return;
         }
         
-        var resGroupdDto = await _webApiService.Group.GetGroupAsync(result.Item.GroupId);
-        if (!resGroupdDto.Success)
+        var groupResult = await _webApiService.Group.GetGroupAsync(result.Item.GroupId);
+        if (!groupResult.Success)
         {
             return;
         }
-        var identifier = resGroupdDto.Item.TypeIdentifier;
-        var groupId = resGroupdDto.Item.Id;
+        var identifier = groupResult.Item.TypeIdentifier;
         
         await LoadParentGroups(identifier);
 
@@ -102,11 +101,10 @@ public class EventCopyDialog : ComponentBase
         if (_form.IsValid == false) return;
         if (_model.StartDate is null) return;
         var body = new EventCopyBody(_model.EventId, _model.ParentGroupId, _model.EventName, _model.StartDate!.Value);
-        var copyRes = await _webApiService.Event.CopyEventAsync(body);
-        if (copyRes.Success)
+        var copyResult = await _webApiService.Event.CopyEventAsync(body);
+        if (copyResult.Success)
         {
-            var eventId = copyRes.Item.Id;
-            _mudDialog!.Close(eventId);
+            _mudDialog!.Close(copyResult.Item.Id);
         }
     }
 
@@ -129,11 +127,11 @@ public class EventCopyDialog : ComponentBase
 
     private readonly FluentValueValidator<string> _eventNameValidator = new(x => x.NotEmpty().WithMessage("Eventnamn saknas").Length(3, 100).WithMessage("Längden på namnet måste vara från 3 till 100 täcken långt"));
     private readonly FluentValueValidator<DateTime?> _eventStartDateValidator = new(x => x.GreaterThan(DateTime.Today).WithMessage("Startdatum måste vara ett framtida datum"));
-    private readonly FluentValueValidator<int> _parentGroupStartDateValidator = new(x =>x.NotEmpty().WithMessage("Tillhör saknas"));
+    private readonly FluentValueValidator<int> _parentGroupValidator = new(x =>x.NotEmpty().WithMessage("Tillhör saknas"));
 
     private string _uniqueNameValidationText = "";
 
-    private bool _isvalid = false;
+    private bool _isValid = false;
 
     private bool ValidateStartDate(DateTime? startDate)
     {
@@ -172,8 +170,8 @@ public class EventCopyDialog : ComponentBase
                 {
                     formStackBuilder.OpenComponent<MudForm>(12);
                     formStackBuilder.AddComponentParameter(13, "Model", _model);
-                    formStackBuilder.AddComponentParameter(14, "IsValid", _isvalid);
-                    formStackBuilder.AddComponentParameter(15, "IsValidChanged", EventCallback.Factory.Create<bool>(this, value => _isvalid = value));
+                    formStackBuilder.AddComponentParameter(14, "IsValid", _isValid);
+                    formStackBuilder.AddComponentParameter(15, "IsValidChanged", EventCallback.Factory.Create<bool>(this, value => _isValid = value));
                     formStackBuilder.AddAttribute(16, "ChildContent", (RenderFragment)(formBuilder =>
                     {
                         formBuilder.OpenComponent<MudTextField<string>>(17);
@@ -191,7 +189,7 @@ public class EventCopyDialog : ComponentBase
                         formBuilder.AddComponentParameter(28, "Immediate", true);
                         formBuilder.AddComponentParameter(29, "Variant", Variant.Outlined);
                         formBuilder.AddComponentParameter(30, "Margin", Margin.Dense);
-                        formBuilder.AddComponentParameter(31, "Validation", _parentGroupStartDateValidator.Validation);
+                        formBuilder.AddComponentParameter(31, "Validation", _parentGroupValidator.Validation);
                         formBuilder.AddComponentParameter(32, "Value", _model.ParentGroupId);
                         formBuilder.AddComponentParameter(33, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _model.ParentGroupId = value));
                         formBuilder.AddAttribute(34, "ChildContent", (RenderFragment)(selectBuilder =>
