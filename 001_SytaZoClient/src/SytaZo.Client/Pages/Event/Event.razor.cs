@@ -93,12 +93,12 @@ namespace SytaZo.Client.Pages.Event
 
             builder.OpenComponent<MudStack>(5);
             builder.AddComponentParameter(6, "Row", true);
-            builder.AddComponentParameter(7, "AlignItems", (AlignItems?)AlignItems.Center);
+            builder.AddComponentParameter(7, "AlignItems", AlignItems.Center);
             builder.AddComponentParameter(8, "class", "mb-6");
             builder.AddAttribute(9, "ChildContent", (RenderFragment)(header =>
             {
                 header.OpenComponent<MudIconButton>(10);
-                header.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(GoToEventList)));
+                header.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, GoToEventList));
                 header.AddComponentParameter(12, "Icon", Icons.Material.Outlined.ArrowBack);
                 header.AddComponentParameter(13, "Variant", Variant.Filled);
                 header.AddComponentParameter(14, "DropShadow", false);
@@ -115,7 +115,7 @@ namespace SytaZo.Client.Pages.Event
             builder.CloseComponent();
 
             builder.OpenComponent<MudTabs>(22);
-            builder.AddComponentParameter(23, "ActivePanelIndexChanged", EventCallback.Factory.Create<int>(this, new Func<int, Task>(TabChanged)));
+            builder.AddComponentParameter(23, "ActivePanelIndexChanged", EventCallback.Factory.Create<int>(this, TabChanged));
             builder.AddComponentParameter(24, "ActivePanelIndex", _selectedTab);
             builder.AddComponentParameter(25, "PanelClass", "mt-6");
             builder.AddComponentParameter(26, "TabHeaderClass", "");
@@ -164,7 +164,7 @@ namespace SytaZo.Client.Pages.Event
                     panel.OpenComponent<EventSettings>(52);
                     panel.AddComponentParameter(53, "Event", _loadedEvent);
                     panel.AddComponentParameter(54, "Group", _loadedGroup);
-                    panel.AddComponentParameter(55, "OnUpdate", EventCallback.Factory.Create<string>(this, new Func<Task>(GetEvent)));
+                    panel.AddComponentParameter(55, "OnUpdate", EventCallback.Factory.Create<string>(this, GetEvent));
                     panel.CloseComponent();
                 }));
                 tabs.CloseComponent();

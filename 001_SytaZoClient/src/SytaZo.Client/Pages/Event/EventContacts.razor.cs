@@ -422,7 +422,7 @@ public class EventContacts : ComponentBase
     {
         builder.OpenComponent<MudStack>(0);
         builder.AddAttribute(1, "Row", true);
-        builder.AddAttribute(2, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddAttribute(2, "AlignItems", AlignItems.Center);
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(b =>
         {
             RenderTabButton(b, 0, "", "Alla");
@@ -459,8 +459,8 @@ public class EventContacts : ComponentBase
         builder.AddAttribute(55, "Property", (Expression<Func<GridModel, string>>)(x => x.FirstName));
         builder.AddAttribute(56, "Title", "Förnamn");
         builder.AddAttribute(57, "StickyLeft", true);
-        builder.AddAttribute(58, "Filterable", (bool?)true);
-        builder.AddAttribute(59, "Sortable", (bool?)true);
+        builder.AddAttribute(58, "Filterable", true);
+        builder.AddAttribute(59, "Sortable", true);
         builder.AddAttribute(60, "Tag", "FirstName");
         builder.AddAttribute(61, "FilterTemplate", TextFilter("_filterFirstName"));
         builder.AddAttribute(65, "CellTemplate", (RenderFragment<CellContext<GridModel>>)(context => ContactLink(context.Item, context.Item.FirstName)));
@@ -470,8 +470,8 @@ public class EventContacts : ComponentBase
         builder.AddAttribute(72, "Property", (Expression<Func<GridModel, string>>)(x => x.LastName));
         builder.AddAttribute(73, "Title", "Efternamn");
         builder.AddAttribute(74, "StickyLeft", true);
-        builder.AddAttribute(75, "Filterable", (bool?)true);
-        builder.AddAttribute(76, "Sortable", (bool?)true);
+        builder.AddAttribute(75, "Filterable", true);
+        builder.AddAttribute(76, "Sortable", true);
         builder.AddAttribute(77, "Tag", "LastName");
         builder.AddAttribute(78, "FilterTemplate", TextFilter("_filterLastName"));
         builder.AddAttribute(82, "CellTemplate", (RenderFragment<CellContext<GridModel>>)(context => b =>
@@ -492,8 +492,8 @@ public class EventContacts : ComponentBase
         builder.OpenComponent<PropertyColumn<GridModel, string>>(93);
         builder.AddAttribute(94, "Title", "Personnummer");
         builder.AddAttribute(95, "Property", (Expression<Func<GridModel, string>>)(x => x.IdentityNumber));
-        builder.AddAttribute(96, "Filterable", (bool?)true);
-        builder.AddAttribute(97, "Sortable", (bool?)true);
+        builder.AddAttribute(96, "Filterable", true);
+        builder.AddAttribute(97, "Sortable", true);
         builder.AddAttribute(98, "Tag", "IdentityNumber");
         builder.AddAttribute(99, "FilterTemplate", TextFilter("_filterIdentityNumber"));
         builder.CloseComponent();
@@ -501,32 +501,32 @@ public class EventContacts : ComponentBase
         builder.OpenComponent<PropertyColumn<GridModel, string>>(104);
         builder.AddAttribute(105, "Title", "E-post");
         builder.AddAttribute(106, "Property", (Expression<Func<GridModel, string>>)(x => x.PrimaryEmail));
-        builder.AddAttribute(107, "Filterable", (bool?)false);
-        builder.AddAttribute(108, "Sortable", (bool?)false);
+        builder.AddAttribute(107, "Filterable", false);
+        builder.AddAttribute(108, "Sortable", false);
         builder.AddAttribute(109, "Tag", "PrimaryEmail");
         builder.CloseComponent();
 
         builder.OpenComponent<PropertyColumn<GridModel, string>>(111);
         builder.AddAttribute(112, "Title", "Telefon");
         builder.AddAttribute(113, "Property", (Expression<Func<GridModel, string>>)(x => x.PrimaryPhone));
-        builder.AddAttribute(114, "Filterable", (bool?)false);
-        builder.AddAttribute(115, "Sortable", (bool?)false);
+        builder.AddAttribute(114, "Filterable", false);
+        builder.AddAttribute(115, "Sortable", false);
         builder.AddAttribute(116, "Tag", "PrimaryPhone");
         builder.CloseComponent();
 
         builder.OpenComponent<PropertyColumn<GridModel, string>>(118);
         builder.AddAttribute(119, "Title", "Roll");
         builder.AddAttribute(120, "Property", (Expression<Func<GridModel, string>>)(x => x.Role));
-        builder.AddAttribute(121, "Filterable", (bool?)false);
-        builder.AddAttribute(122, "Sortable", (bool?)true);
+        builder.AddAttribute(121, "Filterable", false);
+        builder.AddAttribute(122, "Sortable", true);
         builder.AddAttribute(123, "Tag", "Role");
         builder.CloseComponent();
 
         builder.OpenComponent<PropertyColumn<GridModel, bool>>(125);
         builder.AddAttribute(126, "Property", (Expression<Func<GridModel, bool>>)(x => x.IsConfirmed));
         builder.AddAttribute(127, "Title", "Bekräftad");
-        builder.AddAttribute(128, "Filterable", (bool?)true);
-        builder.AddAttribute(129, "Sortable", (bool?)true);
+        builder.AddAttribute(128, "Filterable", true);
+        builder.AddAttribute(129, "Sortable", true);
         builder.AddAttribute(130, "Tag", "IsConfirmed");
         builder.AddAttribute(131, "FilterTemplate", (RenderFragment<FilterContext<GridModel>>)(context => b =>
         {
@@ -557,23 +557,23 @@ public class EventContacts : ComponentBase
         builder.OpenComponent<PropertyColumn<GridModel, string>>(143);
         builder.AddAttribute(144, "Property", (Expression<Func<GridModel, string>>)(x => x.PriceRange));
         builder.AddAttribute(145, "Title", "Prisklass");
-        builder.AddAttribute(146, "Filterable", (bool?)false);
+        builder.AddAttribute(146, "Filterable", false);
         builder.AddAttribute(147, "Tag", "PriceRange");
         builder.CloseComponent();
 
         builder.OpenComponent<PropertyColumn<GridModel, string>>(149);
         builder.AddAttribute(150, "Title", "Belopp");
         builder.AddAttribute(151, "Property", (Expression<Func<GridModel, string>>)(x => x.Amount));
-        builder.AddAttribute(152, "Filterable", (bool?)false);
-        builder.AddAttribute(153, "Sortable", (bool?)false);
+        builder.AddAttribute(152, "Filterable", false);
+        builder.AddAttribute(153, "Sortable", false);
         builder.AddAttribute(154, "Tag", "Amount");
         builder.CloseComponent();
 
         builder.OpenComponent<PropertyColumn<GridModel, string>>(156);
         builder.AddAttribute(157, "Title", "Betalt");
         builder.AddAttribute(158, "Property", (Expression<Func<GridModel, string>>)(x => x.AmountPaid));
-        builder.AddAttribute(159, "Filterable", (bool?)false);
-        builder.AddAttribute(160, "Sortable", (bool?)false);
+        builder.AddAttribute(159, "Filterable", false);
+        builder.AddAttribute(160, "Sortable", false);
         builder.AddAttribute(161, "Tag", "AmountPaid");
         builder.CloseComponent();
 
@@ -581,8 +581,8 @@ public class EventContacts : ComponentBase
         builder.AddAttribute(164, "Title", "Betaldatum");
         builder.AddAttribute(165, "Property", (Expression<Func<GridModel, DateTime?>>)(x => x.DatePaid));
         builder.AddAttribute(166, "Format", "d");
-        builder.AddAttribute(167, "Filterable", (bool?)false);
-        builder.AddAttribute(168, "Sortable", (bool?)false);
+        builder.AddAttribute(167, "Filterable", false);
+        builder.AddAttribute(168, "Sortable", false);
         builder.AddAttribute(169, "Tag", "DatePaid");
         builder.CloseComponent();
 
@@ -590,8 +590,8 @@ public class EventContacts : ComponentBase
         {
             builder.OpenComponent<TemplateColumn<GridModel>>(170);
             builder.AddAttribute(171, "Title", col.name.Truncuate(15));
-            builder.AddAttribute(172, "Filterable", (bool?)true);
-            builder.AddAttribute(173, "Sortable", (bool?)true);
+            builder.AddAttribute(172, "Filterable", true);
+            builder.AddAttribute(173, "Sortable", true);
             builder.AddAttribute(174, "Tag", $"generic-{col.id}");
             builder.AddAttribute(175, "FilterTemplate", TextFilter("generic-" + col.name));
             builder.AddAttribute(179, "CellTemplate", (RenderFragment<CellContext<GridModel>>)(context => b =>

@@ -205,7 +205,7 @@ namespace SytaZo.Client.Pages.Event
                 // Header
                 builder.OpenComponent<MudStack>(4);
                 builder.AddComponentParameter(5, "Row", true);
-                builder.AddComponentParameter(6, "AlignItems", (AlignItems?)AlignItems.Center);
+                builder.AddComponentParameter(6, "AlignItems", AlignItems.Center);
                 builder.AddComponentParameter(7, "class", "mb-6 pb-3");
                 builder.AddComponentParameter(8, "Style", "border-bottom: 1px solid var(--mud-palette-lines-default);");
                 builder.AddAttribute(9, "ChildContent", (RenderFragment)(header =>
@@ -247,13 +247,13 @@ namespace SytaZo.Client.Pages.Event
                 columns.OpenComponent<PropertyColumn<EventGridModel, string>>(26);
                 columns.AddComponentParameter(27, "Property", (Expression<Func<EventGridModel, string>>)(x => x.GroupName));
                 columns.AddComponentParameter(28, "Title", "Namn");
-                columns.AddComponentParameter(29, "Filterable", (bool?)true);
-                columns.AddComponentParameter(30, "Sortable", (bool?)true);
+                columns.AddComponentParameter(29, "Filterable", true);
+                columns.AddComponentParameter(30, "Sortable", true);
                 columns.AddComponentParameter(31, "StickyLeft", true);
                 columns.AddComponentParameter(32, "FilterTemplate", (RenderFragment<FilterContext<EventGridModel>>)(filterContext => filter =>
                 {
                     filter.OpenComponent<MudTextField<string>>(33);
-                    filter.AddComponentParameter(34, "ValueChanged", EventCallback.Factory.Create<string>(this, new Func<string, Task>(searchValue => this.FilterUpdatedAsync("GroupName", searchValue))));
+                    filter.AddComponentParameter(34, "ValueChanged", EventCallback.Factory.Create<string>(this, searchValue => this.FilterUpdatedAsync("GroupName", searchValue)));
                     filter.AddComponentParameter(35, "Placeholder", "Sök...");
                     filter.CloseComponent();
                 }));
@@ -261,8 +261,8 @@ namespace SytaZo.Client.Pages.Event
                 {
                     cell.OpenComponent<MudStack>(37);
                     cell.AddComponentParameter(38, "Row", true);
-                    cell.AddComponentParameter(39, "Justify", (Justify?)Justify.FlexStart);
-                    cell.AddComponentParameter(40, "AlignItems", (AlignItems?)AlignItems.Center);
+                    cell.AddComponentParameter(39, "Justify", Justify.FlexStart);
+                    cell.AddComponentParameter(40, "AlignItems", AlignItems.Center);
                     cell.AddAttribute(41, "ChildContent", (RenderFragment)(stack =>
                     {
                         stack.OpenComponent<MudLink>(42);
@@ -278,16 +278,16 @@ namespace SytaZo.Client.Pages.Event
                 columns.OpenComponent<PropertyColumn<EventGridModel, string>>(47);
                 columns.AddComponentParameter(48, "Property", (Expression<Func<EventGridModel, string>>)(x => x.ParentGroupName));
                 columns.AddComponentParameter(49, "Title", "Tillhör");
-                columns.AddComponentParameter(50, "Filterable", (bool?)false);
-                columns.AddComponentParameter(51, "Sortable", (bool?)false);
+                columns.AddComponentParameter(50, "Filterable", false);
+                columns.AddComponentParameter(51, "Sortable", false);
                 columns.CloseComponent();
 
                 // Published
                 columns.OpenComponent<PropertyColumn<EventGridModel, bool>>(53);
                 columns.AddComponentParameter(54, "Property", (Expression<Func<EventGridModel, bool>>)(x => x.IsPublished));
                 columns.AddComponentParameter(55, "Title", "Publicerad");
-                columns.AddComponentParameter(56, "Filterable", (bool?)false);
-                columns.AddComponentParameter(57, "Sortable", (bool?)false);
+                columns.AddComponentParameter(56, "Filterable", false);
+                columns.AddComponentParameter(57, "Sortable", false);
                 columns.AddComponentParameter(58, "CellTemplate", (RenderFragment<CellContext<EventGridModel>>)(context => cell =>
                 {
                     if (context.Item.IsPublished)
@@ -311,8 +311,8 @@ namespace SytaZo.Client.Pages.Event
                 columns.AddComponentParameter(67, "Property", (Expression<Func<EventGridModel, DateTime?>>)(x => x.PublicFrom));
                 columns.AddComponentParameter(68, "Title", "Publicerad från");
                 columns.AddComponentParameter(69, "Format", "yyyy-MM-dd");
-                columns.AddComponentParameter(70, "Filterable", (bool?)false);
-                columns.AddComponentParameter(71, "Sortable", (bool?)true);
+                columns.AddComponentParameter(70, "Filterable", false);
+                columns.AddComponentParameter(71, "Sortable", true);
                 columns.CloseComponent();
 
                 // Public to
@@ -320,45 +320,45 @@ namespace SytaZo.Client.Pages.Event
                 columns.AddComponentParameter(74, "Property", (Expression<Func<EventGridModel, DateTime?>>)(x => x.PublicTo));
                 columns.AddComponentParameter(75, "Title", "Publicerad till");
                 columns.AddComponentParameter(76, "Format", "yyyy-MM-dd");
-                columns.AddComponentParameter(77, "Filterable", (bool?)false);
-                columns.AddComponentParameter(78, "Sortable", (bool?)true);
+                columns.AddComponentParameter(77, "Filterable", false);
+                columns.AddComponentParameter(78, "Sortable", true);
                 columns.CloseComponent();
 
                 // Participants
                 columns.OpenComponent<PropertyColumn<EventGridModel, int>>(80);
                 columns.AddComponentParameter(81, "Property", (Expression<Func<EventGridModel, int>>)(x => x.Participants));
                 columns.AddComponentParameter(82, "Title", "Deltagare");
-                columns.AddComponentParameter(83, "Filterable", (bool?)false);
-                columns.AddComponentParameter(84, "Sortable", (bool?)false);
+                columns.AddComponentParameter(83, "Filterable", false);
+                columns.AddComponentParameter(84, "Sortable", false);
                 columns.CloseComponent();
 
                 // Volunteers
                 columns.OpenComponent<PropertyColumn<EventGridModel, int>>(86);
                 columns.AddComponentParameter(87, "Property", (Expression<Func<EventGridModel, int>>)(x => x.Volunteers));
                 columns.AddComponentParameter(88, "Title", "Funktionärer");
-                columns.AddComponentParameter(89, "Filterable", (bool?)false);
-                columns.AddComponentParameter(90, "Sortable", (bool?)false);
+                columns.AddComponentParameter(89, "Filterable", false);
+                columns.AddComponentParameter(90, "Sortable", false);
                 columns.CloseComponent();
 
                 // Stand-bys
                 columns.OpenComponent<PropertyColumn<EventGridModel, int>>(92);
                 columns.AddComponentParameter(93, "Property", (Expression<Func<EventGridModel, int>>)(x => x.StandBys));
                 columns.AddComponentParameter(94, "Title", "Reserver");
-                columns.AddComponentParameter(95, "Filterable", (bool?)false);
-                columns.AddComponentParameter(96, "Sortable", (bool?)false);
+                columns.AddComponentParameter(95, "Filterable", false);
+                columns.AddComponentParameter(96, "Sortable", false);
                 columns.CloseComponent();
 
                 // Actions
                 columns.OpenComponent<TemplateColumn<EventGridModel>>(98);
-                columns.AddComponentParameter(99, "Filterable", (bool?)false);
-                columns.AddComponentParameter(100, "Sortable", (bool?)false);
+                columns.AddComponentParameter(99, "Filterable", false);
+                columns.AddComponentParameter(100, "Sortable", false);
                 columns.AddComponentParameter(101, "StickyRight", true);
                 columns.AddComponentParameter(102, "CellTemplate", (RenderFragment<CellContext<EventGridModel>>)(context => cell =>
                 {
                     cell.OpenComponent<MudStack>(103);
                     cell.AddComponentParameter(104, "Row", true);
-                    cell.AddComponentParameter(105, "Justify", (Justify?)Justify.Center);
-                    cell.AddComponentParameter(106, "AlignItems", (AlignItems?)AlignItems.Center);
+                    cell.AddComponentParameter(105, "Justify", Justify.Center);
+                    cell.AddComponentParameter(106, "AlignItems", AlignItems.Center);
                     cell.AddAttribute(107, "ChildContent", (RenderFragment)(stack =>
                     {
                         stack.OpenComponent<MudTooltip>(108);
@@ -366,7 +366,7 @@ namespace SytaZo.Client.Pages.Event
                         stack.AddAttribute(110, "ChildContent", (RenderFragment)(tooltip =>
                         {
                             tooltip.OpenComponent<MudIconButton>(111);
-                            tooltip.AddComponentParameter(112, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => this.OpenCopyEvent(context.Item.EventId, context.Item.GroupName))));
+                            tooltip.AddComponentParameter(112, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => this.OpenCopyEvent(context.Item.EventId, context.Item.GroupName)));
                             tooltip.AddComponentParameter(113, "Size", Size.Small);
                             tooltip.AddComponentParameter(114, "Icon", Icons.Material.Filled.ContentCopy);
                             tooltip.AddComponentParameter(115, "Color", Color.Primary);

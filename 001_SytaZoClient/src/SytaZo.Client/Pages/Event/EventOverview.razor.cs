@@ -129,8 +129,8 @@ public partial class EventOverview : ComponentBase
             var priceRangeSummary = priceRanges.First(a => a.PriceRangeId == item.Id);
             var hasPrice = item.PriceRangeMax is not null;
             var priceRange = new PriceRangeModel(item.Id, item.TranslatedName, item.Role.TranslatedName,
-                item.StartDate is null ? "" : Convert.ToDateTime(item.StartDate).ToShortDateString(),
-                item.EndDate is null ? "" : Convert.ToDateTime(item.EndDate).ToShortDateString(), item.ActivationCode,
+                item.StartDate is null ? "" : item.StartDate.Value.ToShortDateString(),
+                item.EndDate is null ? "" : item.EndDate.Value.ToShortDateString(), item.ActivationCode,
                 $"{item.Amount:N2}", item.PriceRangeMax is null ? "-" : item.PriceRangeMax.ToString(), priceRangeSummary.Count,
                 item.PriceRangeMax is null ? "-" : priceRangeSummary.SpotsLeft.ToString());
             

@@ -64,7 +64,7 @@ public class EventSettings : ComponentBase
         if (user == null)
             return;
 
-        AddressDto? address = Event.AddressId != null ? (await _webApiService.Address.GetAddressAsync(Convert.ToInt32(Event.AddressId))).Item : null;
+        AddressDto? address = Event.AddressId != null ? (await _webApiService.Address.GetAddressAsync(Event.AddressId.Value)).Item : null;
 
         _descriptionModel = new DescriptionItem
         {
@@ -346,7 +346,7 @@ public class EventSettings : ComponentBase
             decimal? latitude = model.Latitude != null ? decimal.Parse(model.Latitude, CultureInfo.InvariantCulture) : null;
             decimal? longitude = model.Longitude != null ? decimal.Parse(model.Longitude, CultureInfo.InvariantCulture) : null;
             
-            AddressPut addressModel = new(Convert.ToInt32(Event.AddressId), Description: model.LocationDescription, Latitude: latitude, Longitude: longitude);
+            AddressPut addressModel = new(Event.AddressId.Value, Description: model.LocationDescription, Latitude: latitude, Longitude: longitude);
             Result<IdDto> addressResult = await _webApiService.Address.UpdateAddressAsync(addressModel);
             if (!addressResult.Success)
             {

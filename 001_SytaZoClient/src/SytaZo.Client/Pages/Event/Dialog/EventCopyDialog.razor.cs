@@ -137,7 +137,7 @@ public class EventCopyDialog : ComponentBase
     {
         if (startDate.HasValue)
         {
-            var utcTime = Convert.ToDateTime(startDate).ToUniversalTime();
+            var utcTime = startDate.Value.ToUniversalTime();
 
             if (utcTime < DateTime.UtcNow)
             {
