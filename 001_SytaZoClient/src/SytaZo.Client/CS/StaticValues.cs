@@ -24,7 +24,7 @@ public static class StaticValues
         return IsBriveDorFullyRunning;
     }
 
-    public static bool OnlyTrueIfBackendIsResponding = new();
+    public static bool OnlyTrueIfBackendIsResponding;
 
     public static async Task<bool> RedirectToPublicBaseIfNotBriveDorDomain(NavigationManager navigationManager, UserService userService, WebApiService webApi)
     {

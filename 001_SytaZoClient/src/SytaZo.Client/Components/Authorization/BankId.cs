@@ -117,10 +117,8 @@ public class BankId : ComponentBase, IDisposable
             }
             if (_orderCompleted && _possibleUsers.Count > 0)
             {
-                using var enumerator = _possibleUsers.GetEnumerator();
-                while (enumerator.MoveNext())
+                foreach (var user in _possibleUsers)
                 {
-                    var user = enumerator.Current;
                     __builder2.OpenComponent<MudCard>(48);
                     __builder2.AddComponentParameter(49, "Style", "width: 100%;");
                     __builder2.AddAttribute(50, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {

@@ -258,7 +258,7 @@ public class EventContacts : ComponentBase
                 phone?.Phone.Number,
                 participant.RoleName,
                 participant.IsConfirmed.GetValueOrDefault(),
-                pr?.TranslatedName ?? null,
+                pr?.TranslatedName,
                 pr is null || ec?.Total is null ? null : ec?.Total.ToString("N2"),
                 pr is null ? null : ec?.Paid.ToString("N2"),
                 ec?.PaymentDate,
