@@ -25,14 +25,14 @@ public class BankId : ComponentBase, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<MudStack>(0);
-        __builder.AddComponentParameter(1, "AlignItems", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<AlignItems?>(AlignItems.Center));
-        __builder.AddComponentParameter(2, "Justify", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Justify?>(Justify.Center));
+        __builder.AddComponentParameter(1, "AlignItems", AlignItems.Center);
+        __builder.AddComponentParameter(2, "Justify", Justify.Center);
         __builder.AddComponentParameter(3, "Style", "width: 100%;");
         __builder.AddAttribute(4, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) => {
             if (_isErrorStartingOrder)
             {
                 __builder2.OpenComponent<MudAlert>(5);
-                __builder2.AddComponentParameter(6, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Severity>(Severity.Error));
+                __builder2.AddComponentParameter(6, "Severity", Severity.Error);
                 __builder2.AddComponentParameter(7, "Style", "width: 100%;");
                 __builder2.AddAttribute(8, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                         __builder3.AddContent(9, _errorText);
@@ -44,7 +44,7 @@ public class BankId : ComponentBase, IDisposable
             else if (!string.IsNullOrWhiteSpace(_errorText))
             {
                 __builder2.OpenComponent<MudAlert>(10);
-                __builder2.AddComponentParameter(11, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Severity>(Severity.Error));
+                __builder2.AddComponentParameter(11, "Severity", Severity.Error);
                 __builder2.AddComponentParameter(12, "Style", "width: 100%;");
                 __builder2.AddAttribute(13, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                         __builder3.AddContent(14, _errorText);
@@ -61,10 +61,10 @@ public class BankId : ComponentBase, IDisposable
                         __builder3.OpenComponent<MudCardContent>(18);
                         __builder3.AddAttribute(19, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder4) => {
                                 __builder4.OpenComponent<MudStack>(20);
-                                __builder4.AddComponentParameter(21, "AlignItems", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<AlignItems?>(AlignItems.Center));
+                                __builder4.AddComponentParameter(21, "AlignItems", AlignItems.Center);
                                 __builder4.AddAttribute(22, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder5) => {
                                         __builder5.OpenComponent<MudText>(23);
-                                        __builder5.AddComponentParameter(24, "Typo", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Typo>(Typo.body1));
+                                        __builder5.AddComponentParameter(24, "Typo", Typo.body1);
                                         __builder5.AddAttribute(25, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder6) => {
                                                 __builder6.AddMarkupContent(26, "\r\n                        Öppna BankID-appen och skanna QR-koden.\r\n                    ");
                                             }
@@ -72,15 +72,15 @@ public class BankId : ComponentBase, IDisposable
                                         __builder5.CloseComponent();
                                         __builder5.AddMarkupContent(27, "\r\n                    ");
                                         __builder5.OpenComponent<ScannableQrCode>(28);
-                                        __builder5.AddComponentParameter(29, "QrCodeText", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(_currentQrCodeImage));
+                                        __builder5.AddComponentParameter(29, "QrCodeText", _currentQrCodeImage);
                                         __builder5.CloseComponent();
                                         __builder5.AddMarkupContent(30, "\r\n                    ");
                                         __builder5.OpenComponent<MudButton>(31);
-                                        __builder5.AddComponentParameter(32, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, SameDeviceLogin)));
-                                        __builder5.AddComponentParameter(33, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
-                                        __builder5.AddComponentParameter(34, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
-                                        __builder5.AddComponentParameter(35, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Size>(Size.Large));
-                                        __builder5.AddComponentParameter(36, "FullWidth", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+                                        __builder5.AddComponentParameter(32, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SameDeviceLogin));
+                                        __builder5.AddComponentParameter(33, "Variant", Variant.Filled);
+                                        __builder5.AddComponentParameter(34, "Color", Color.Primary);
+                                        __builder5.AddComponentParameter(35, "Size", Size.Large);
+                                        __builder5.AddComponentParameter(36, "FullWidth", true);
                                         __builder5.AddAttribute(37, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder6) => {
                                                 __builder6.AddMarkupContent(38, "Logga in på samma enhet");
                                             }
@@ -99,7 +99,7 @@ public class BankId : ComponentBase, IDisposable
             if (_orderCompleted && _possibleUsers.Count == 0)
             {
                 __builder2.OpenComponent<MudAlert>(39);
-                __builder2.AddComponentParameter(40, "Severity", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Severity>(Severity.Error));
+                __builder2.AddComponentParameter(40, "Severity", Severity.Error);
                 __builder2.AddComponentParameter(41, "Style", "width: 100%;");
                 __builder2.AddAttribute(42, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                         __builder3.AddMarkupContent(43, "\r\n            Du saknar behörighet för att logga in via BankID\r\n        ");
@@ -110,9 +110,9 @@ public class BankId : ComponentBase, IDisposable
             if (!_orderCompleted && _qrCodeDatas.Count == 0)
             {
                 __builder2.OpenComponent<MudProgressCircular>(44);
-                __builder2.AddComponentParameter(45, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                __builder2.AddComponentParameter(45, "Color", Color.Primary);
                 __builder2.AddComponentParameter(46, "Style", "height:70px;width:70px;");
-                __builder2.AddComponentParameter(47, "Indeterminate", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+                __builder2.AddComponentParameter(47, "Indeterminate", true);
                 __builder2.CloseComponent();
             }
             if (_orderCompleted && _possibleUsers.Count > 0)
@@ -125,9 +125,9 @@ public class BankId : ComponentBase, IDisposable
                             __builder3.OpenComponent<MudCardContent>(51);
                             __builder3.AddAttribute(52, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder4) => {
                                     __builder4.OpenComponent<MudStack>(53);
-                                    __builder4.AddComponentParameter(54, "Row", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-                                    __builder4.AddComponentParameter(55, "AlignItems", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<AlignItems?>(AlignItems.Center));
-                                    __builder4.AddComponentParameter(56, "Wrap", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Wrap?>(Wrap.Wrap));
+                                    __builder4.AddComponentParameter(54, "Row", true);
+                                    __builder4.AddComponentParameter(55, "AlignItems", AlignItems.Center);
+                                    __builder4.AddComponentParameter(56, "Wrap", Wrap.Wrap);
                                     __builder4.AddAttribute(57, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder5) => {
                                             __builder5.OpenElement(58, "div");
                                             __builder5.AddAttribute(59, "class", "user-account-info");
@@ -143,9 +143,9 @@ public class BankId : ComponentBase, IDisposable
                                             __builder5.CloseElement();
                                             __builder5.AddMarkupContent(67, "\r\n                        ");
                                             __builder5.OpenComponent<MudButton>(68);
-                                            __builder5.AddComponentParameter(69, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => Login(user))));
-                                            __builder5.AddComponentParameter(70, "Variant", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
-                                            __builder5.AddComponentParameter(71, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                                            __builder5.AddComponentParameter(69, "OnClick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Login(user)));
+                                            __builder5.AddComponentParameter(70, "Variant", Variant.Filled);
+                                            __builder5.AddComponentParameter(71, "Color", Color.Primary);
                                             __builder5.AddComponentParameter(72, "StartIcon", Icons.Material.Filled.Login);
                                             __builder5.AddComponentParameter(73, "class", "rz-ml-auto");
                                             __builder5.AddAttribute(74, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder6) => {

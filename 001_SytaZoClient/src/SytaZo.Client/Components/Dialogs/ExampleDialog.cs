@@ -19,16 +19,16 @@ public class ExampleDialog : ComponentBase
             __builder2.AddComponentParameter(5, "MinWidth", "70");
             __builder2.AddComponentParameter(6, "Width", "70");
             __builder2.AddAttribute(7, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
-                    __builder3.OpenComponent<MudTextField<System.String>>(8);
-                    __builder3.AddComponentParameter(9, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(SomeParameter1));
+                    __builder3.OpenComponent<MudTextField<string>>(8);
+                    __builder3.AddComponentParameter(9, "Value", SomeParameter1);
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(10, "\r\n            ");
-                    __builder3.OpenComponent<MudTextField<System.Boolean>>(11);
-                    __builder3.AddComponentParameter(12, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(SomeParameter2));
+                    __builder3.OpenComponent<MudTextField<bool>>(11);
+                    __builder3.AddComponentParameter(12, "Value", SomeParameter2);
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(13, "\r\n            ");
                     __builder3.OpenComponent<MudTextField<IdDto>>(14);
-                    __builder3.AddComponentParameter(15, "Value", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IdDto>(SomeParameter3));
+                    __builder3.AddComponentParameter(15, "Value", SomeParameter3);
                     __builder3.CloseComponent();
                 }
             ));
@@ -37,7 +37,7 @@ public class ExampleDialog : ComponentBase
     ));
         __builder.AddAttribute(16, "DialogActions", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
             __builder2.OpenComponent<MudButton>(17);
-            __builder2.AddComponentParameter(18, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(EventCallback.Factory.Create<MouseEventArgs>((object?)this, Cancel)));
+            __builder2.AddComponentParameter(18, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
             __builder2.AddAttribute(19, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                     __builder3.AddContent(20, "Cancel");
                 }
@@ -45,8 +45,8 @@ public class ExampleDialog : ComponentBase
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(21, "\r\n        ");
             __builder2.OpenComponent<MudButton>(22);
-            __builder2.AddComponentParameter(23, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
-            __builder2.AddComponentParameter(24, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(EventCallback.Factory.Create<MouseEventArgs>((object?)this, Save)));
+            __builder2.AddComponentParameter(23, "Color", Color.Primary);
+            __builder2.AddComponentParameter(24, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Save));
             __builder2.AddAttribute(25, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                     __builder3.AddContent(26, "Ok");
                 }

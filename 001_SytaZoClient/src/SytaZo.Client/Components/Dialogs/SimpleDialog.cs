@@ -20,7 +20,7 @@ public class SimpleDialog : ComponentBase
     ));
         __builder.AddAttribute(5, "DialogActions", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) => {
             __builder2.OpenComponent<MudButton>(6);
-            __builder2.AddComponentParameter(7, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(EventCallback.Factory.Create<MouseEventArgs>((object?)this, Cancel)));
+            __builder2.AddComponentParameter(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Cancel));
             __builder2.AddAttribute(8, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                     __builder3.AddContent(9, CancelText);
                 }
@@ -28,8 +28,8 @@ public class SimpleDialog : ComponentBase
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(10, "\r\n        ");
             __builder2.OpenComponent<MudButton>(11);
-            __builder2.AddComponentParameter(12, "Color", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Color>(Color.Primary));
-            __builder2.AddComponentParameter(13, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(EventCallback.Factory.Create<MouseEventArgs>((object?)this, Submit)));
+            __builder2.AddComponentParameter(12, "Color", Color.Primary);
+            __builder2.AddComponentParameter(13, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Submit));
             __builder2.AddAttribute(14, "ChildContent", (RenderFragment)((Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder3) => {
                     __builder3.AddContent(15, OkText);
                 }
