@@ -124,7 +124,7 @@ public static class Security
         {
             if (!s.BankIdOrders.TryGetValue(body.Reference, out var o) || o.Polls <= PendingPolls) return Results.Unauthorized();
             var user = BankIdUsers(s, o).FirstOrDefault(u => u.Id == body.UserId && (body.ContactId is null || u.ContactId == body.ContactId));
-            if (user is null) return Results.Unauthorized();
+            if (user is null) return Results.Text("Inloggningen med BankID misslyckades", statusCode: StatusCodes.Status401Unauthorized);
             s.BankIdOrders.Remove(body.Reference);
             return Results.Ok(Issue(s, user, "BANKID"));
         });

@@ -1,4 +1,6 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using SytaZo.Client.Pages.Systems;
 
 namespace SytaZo.Tests.Client;
@@ -8,10 +10,13 @@ namespace SytaZo.Tests.Client;
 /// </summary>
 public class DnsTests : ServerContext
 {
-    [Fact]
-    public async Task Dns_MarksEachRecordOkOrMissing()
+    [Theory]
+    [InlineData("")]
+    [InlineData("?domain=hjalpforeningen.example")] // no subdomain given: the stored settings fill it in
+    public async Task Dns_MarksEachRecordOkOrMissing(string query)
     {
         await SignInAsync();
+        Services.GetRequiredService<NavigationManager>().NavigateTo("/systems/dns" + query);
         var page = Render<Dns>();
 
         page.WaitForAssertion(() => Assert.Equal(4, page.FindAll(".mud-card").Count));

@@ -48,12 +48,14 @@ public class EventListTests : ServerContext
     [Fact]
     public async Task Rows_ShowGroup_ParentGroup_AndRoleCounts()
     {
+        Data.Group(13)!.Name = "Stock";
         var list = await ListAsync();
 
         var camp = Rows(list).Single(r => r[0] == "Sommarläger 2026");
         Assert.Equal(["Sommarläger 2026", "Stockholm"], camp[..2]);
         Assert.Equal(["2026-02-15", "2026-07-10", "10", "2", "2"], camp[3..8]);
         Assert.Equal("/backend/event/1", list.FindAll("tbody a").Single(a => a.TextContent == "Sommarläger 2026").GetAttribute("href"));
+        Assert.Equal(["Stock", "Stockholm"], Rows(list).Single(r => r[0] == "Stock")[..2]);
     }
 
     [Fact]
@@ -91,6 +93,21 @@ public class EventListTests : ServerContext
         var copy = Data.D.Events.Single(e => e.Name == "Sommarläger vid havet");
         list.WaitForAssertion(() => Assert.Equal($"http://localhost/backend/event/{copy.Id}", Navigation.Uri));
         Assert.Equal(3, Data.Group(copy.GroupId)!.ParentId);
+    }
+
+    [Fact]
+    public async Task CopyDialog_Cancelled_LeavesTheList()
+    {
+        var list = await ListAsync();
+        var events = Data.D.Events.Count;
+
+        list.FindAll("button[aria-label='Kopiera']")[0].Click();
+        _providers.WaitForElement(".mud-dialog");
+        _providers.FindAll(".mud-dialog button").Single(b => b.TextContent.Contains("Avbryt")).Click();
+
+        _providers.WaitForAssertion(() => Assert.Empty(_providers.FindAll(".mud-dialog")));
+        Assert.False(Renderer.UnhandledException.IsCompleted);
+        Assert.Equal(("http://localhost/", events), (Navigation.Uri, Data.D.Events.Count));
     }
 
     [Theory]

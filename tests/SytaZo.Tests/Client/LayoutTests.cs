@@ -50,6 +50,10 @@ public class LayoutTests : ServerContext
         app.WaitForAssertion(() => Assert.Equal(navigation.BaseUri + "loginnew", navigation.Uri));
         Assert.DoesNotContain("token", Cookies.Cookies.Keys);
         Assert.DoesNotContain("token/refresh", Cookies.Cookies.Keys);
+
+        // Nothing answers there: the checks say so rather than throw.
+        using var down = new HttpClient { BaseAddress = new Uri("http://localhost:1/") };
+        Assert.Equal((false, false), (await StaticValues.CheckIfBackendIsRunning(down), await StaticValues.CheckIfBriveDorFullyRunning(down)));
     }
 
     [Theory]

@@ -60,4 +60,19 @@ public class SignInTests : ServerContext
         page.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri));
         Assert.Contains("token", Cookies.Cookies.Keys);
     }
+
+    [Fact]
+    public void BankId_RefusedAccount_StaysOnThePage_WithTheReason()
+    {
+        var page = LoginPage();
+        page.FindAll("button").Single(b => b.TextContent.Contains("BankID")).Click();
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".user-account-info").Count), TimeSpan.FromSeconds(15));
+
+        Data.D.Users.Single(u => u.UserName == "bertil").IsLocked = true;
+        page.FindAll("button").Where(b => b.TextContent.Contains("Logga in")).ElementAt(1).Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Inloggningen med BankID misslyckades", page.Find(".mud-alert").TextContent));
+        Assert.Equal("http://localhost/loginnew", Navigation.Uri);
+        Assert.Empty(Cookies.Cookies);
+    }
 }

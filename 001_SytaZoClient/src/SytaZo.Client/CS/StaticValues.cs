@@ -14,13 +14,27 @@ public static class StaticValues
     public async static Task<bool> CheckIfBackendIsRunning(HttpClient client)
     {
         // Bare ping api-endepunkt for å se om applikasjonen responderer,
-        OnlyTrueIfBackendIsResponding = (await client.GetAsync("api/v1/ping")).IsSuccessStatusCode;
+        try
+        {
+            OnlyTrueIfBackendIsResponding = (await client.GetAsync("api/v1/ping")).IsSuccessStatusCode;
+        }
+        catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
+        {
+            OnlyTrueIfBackendIsResponding = false;
+        }
         return OnlyTrueIfBackendIsResponding;
     }
 
     public async static Task<bool> CheckIfBriveDorFullyRunning(HttpClient client)
     {
-        IsBriveDorFullyRunning = (await client.GetAsync("api/ping")).IsSuccessStatusCode;
+        try
+        {
+            IsBriveDorFullyRunning = (await client.GetAsync("api/ping")).IsSuccessStatusCode;
+        }
+        catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
+        {
+            IsBriveDorFullyRunning = false;
+        }
         return IsBriveDorFullyRunning;
     }
 

@@ -265,7 +265,12 @@ public class BankId : ComponentBase, IDisposable
     {
         if (user is null || user.ContactId < 0 || user.UserId < 0) return;
         var loginResult = await _webApiService.AuthBankId.LoginAsync(_bankIdRef!.Reference, user.UserId, user.ContactId);
-        if (!loginResult.Success) return;
+        if (!loginResult.Success)
+        {
+            _errorText = loginResult.Description!;
+            await InvokeAsync(StateHasChanged);
+            return;
+        }
         _navigationManager.NavigateTo($"/", false, false);
     }
 

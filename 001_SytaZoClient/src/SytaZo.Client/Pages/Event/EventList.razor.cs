@@ -124,7 +124,7 @@ namespace SytaZo.Client.Pages.Event
             {
                 var group = groupPage.Items.FirstOrDefault(g => g.Id == dto.GroupId);
         
-                var parentGroupPath = group.Path.Replace($"/{group.Name}", "");
+                var parentGroupPath = group.Path[..group.Path.LastIndexOf($"/{group.Name}")];
                 var parentGroupName = parentGroupPath.Substring(parentGroupPath.LastIndexOf('/') + 1);
                 
                 var participantsCount = 0;
@@ -186,7 +186,7 @@ namespace SytaZo.Client.Pages.Event
             var shortName = eventName.Length > 25 ? eventName.Substring(0, 23) + "..." : eventName;
 
             var dialogResult = await this._dialogService.ShowAsync<EventCopyDialog>($"Kopiera \"{shortName}\"", dialogParameters);
-            var eventCopiedId = await dialogResult.GetReturnValueAsync<int>();
+            var eventCopiedId = await dialogResult.GetReturnValueAsync<int?>();
 
             if(eventCopiedId > 0) {
                 this._navigationManager.NavigateTo($"/backend/event/{eventCopiedId}", false);

@@ -48,7 +48,7 @@ public class Dns : ComponentBase {
     protected override async Task OnInitializedAsync() {
         await base.OnInitializedAsync();
         if(DomainName != null && DomainName != ""){
-            if(SubDomain != null || SubDomain != ""){
+            if(SubDomain != null && SubDomain != ""){
                 await GetDNSRecords(DomainName, SubDomain, MypagesDomain);
                 return;
             }
