@@ -31,7 +31,7 @@ internal static class ResultHandler
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    return ErrorResult(response.IsSuccessStatusCode, response.StatusCode, "Result handler CANCELLED", itemIfUnsuccsesful);
+                    return ErrorResult(false, response.StatusCode, "Result handler CANCELLED", itemIfUnsuccsesful);
                 }
                 if (stream.Length > 0)
                 {

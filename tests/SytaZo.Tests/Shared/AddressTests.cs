@@ -20,7 +20,8 @@ public class AddressTests : ServerContext
     [Fact]
     public async Task ArgumentChecks_FailWithoutCallingTheServer()
     {
-        Assert.Equal("id cannot be <= 0", (await Api.Address.GetAddressAsync(0)).Description);
+        var zero = await Api.Address.GetAddressAsync(0);
+        Assert.Equal((HttpStatusCode.BadRequest, "id cannot be <= 0"), (zero.StatusCode, zero.Description));
         var added = await Api.Address.AddAddressAsync(new AddressPost("Sjövägen 3", " ", "185 32", "SE"));
         Assert.Equal((HttpStatusCode.BadRequest, -1), (added.StatusCode, added.Item!.Id));
         Assert.Equal(HttpStatusCode.BadRequest, (await Api.Address.UpdateAddressAsync(new AddressPut(0, Description: "x"))).StatusCode);

@@ -31,6 +31,7 @@ public class ApiKeyAndBankAccountTests : ServerContext
         Assert.Equal(["Huvudkonto", "Insamlingskonto", "Göteborgsavdelningen"], gothenburg.Items.Select(a => a.Name));
         var stockholm = (await Api.Group.GetGroupAsync(2)).Item!.Guid;
         Assert.Equal(2, (await Api.BankAccount.ListBankAccountsAsync(null, stockholm).GetPageAsync()).TotalCount);
+        Assert.Equal(3, (await Api.BankAccount.ListBankAccountsAsync(3, Guid.Empty).GetPageAsync()).TotalCount);
     }
 
     [Fact]

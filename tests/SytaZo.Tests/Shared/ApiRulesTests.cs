@@ -92,6 +92,8 @@ public class ApiRulesTests : BunitContext
 
         Assert.Equal("/api/v1/group?ids=1,2,3&name=L%C3%A4ger&orderByType=False&orderByName=True&orderByPath=False&orderById=False&orderByDescending=False&page=0&pageSize=100",
             handler.Requests.Single().Url);
+        await foreach (var _ in this.WebApi().Group.ListGroupsAsync(groupIds: [])) { }
+        Assert.StartsWith("/api/v1/group?ids=&orderByType=False", handler.Requests.Last().Url);
     }
 
     [Fact]

@@ -46,6 +46,7 @@ public class GenericFieldTests : ServerContext
     public async Task ArgumentChecks_FailWithoutCallingTheServer()
     {
         Assert.Equal(HttpStatusCode.BadRequest, (await Api.GenericField.ListGenericFieldsAsync(null, 0, null).FirstAsync()).StatusCode);
+        await Assert.ThrowsAsync<HttpRequestException>(() => Api.GenericField.ListGenericFieldsCountAsync(null, 0));
         Assert.Equal(HttpStatusCode.BadRequest, (await Api.GenericCollection.GetByIdAsync(0)).StatusCode);
     }
 }

@@ -15,7 +15,7 @@ public class LangResourceService
         try
         {
             return new ResourceManager($"SytaZo.Shared.Resources.SystemModule_Lang_{lang}", Assembly.GetExecutingAssembly())
-                .GetString(name);
+                .GetString(name) ?? throw new MissingManifestResourceException(name);
         }
         catch
         {

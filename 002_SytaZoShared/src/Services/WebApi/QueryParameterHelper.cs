@@ -34,7 +34,8 @@ internal static class QueryParameterHelper
         {
             sb.Append($"{item},");
         }
-        sb.Length--;
+        if (sb[sb.Length - 1] == ',')
+            sb.Length--;
 
         return sb;
     }

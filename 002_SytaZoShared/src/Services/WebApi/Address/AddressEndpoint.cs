@@ -25,7 +25,7 @@ namespace SytaZo.Shared.Services.WebApi.Address
         }
         public async Task<Result<AddressDto>> GetAddressAsync(int id)
         {
-            if (id <= 0) { return new Result<AddressDto>(false, null, $"id cannot be <= 0", System.Net.HttpStatusCode.NotFound); }
+            if (id <= 0) { return new Result<AddressDto>(false, null, $"id cannot be <= 0", System.Net.HttpStatusCode.BadRequest); }
             await _webApiService.RefreshIfNessesaryAsync();
             return await ResultHandler.HandleResultAsync<AddressDto>(await _httpClient.GetAsync($"api/v1/address/{id}"));
         }

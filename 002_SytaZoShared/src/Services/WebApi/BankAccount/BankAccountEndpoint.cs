@@ -37,7 +37,7 @@ namespace SytaZo.Shared.Services.WebApi.BankAccount
 			int page = 0,
 			int pageSize = 100)
 		{
-			if ((groupId == null || groupId <= 0) && groupGuid == null || groupGuid == Guid.Empty)
+			if ((groupId == null || groupId <= 0) && (groupGuid == null || groupGuid == Guid.Empty))
 			{
 				yield return new Result<PaginatedResponse<BankAccountDto>>(false, new PaginatedResponse<BankAccountDto>(0, 0, 0, 0, null, new List<BankAccountDto>()), "groupId and groupGuid cannot be null or empty", HttpStatusCode.BadRequest);
 				yield break;

@@ -48,6 +48,7 @@ public class GenericFieldEndpoint
     /// a list of <see cref="GenericFieldListCount"/> items, each representing a unique combination
     /// with the count of generic fields that match that combination.
     /// </returns>
+    /// <exception cref="HttpRequestException">A page of generic fields could not be read.</exception>
     public async Task<IList<GenericFieldListCount>> ListGenericFieldsCountAsync(int? typeId, int? groupId,
         int? roleId = null)
     {
@@ -56,7 +57,7 @@ public class GenericFieldEndpoint
         {
             if (!page.Success)
             {
-                break;
+                throw new HttpRequestException(page.Description, null, page.StatusCode);
             }
 
             genericFields.AddRange(page.Item!.Results);

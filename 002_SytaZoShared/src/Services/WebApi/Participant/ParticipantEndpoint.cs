@@ -183,7 +183,7 @@ public class ParticipantEndpoint
         queryParams = queryParams.AddQueryParameter("orderByIdentityNumber", orderByIdentityNumber.ToString());
         queryParams = queryParams.AddQueryParameter("orderByDescending", orderByDescending.ToString());
         
-        await foreach (var result in PagableEndpointHelper.PageResultAsync<ParticipantDto>(_webApiService, _httpClient, $"api/v1/participant/activity/{activityId}{queryParams}", page, pageSize))
+        await foreach (var result in PagableEndpointHelper.PageResultAsync<ParticipantDto>(_webApiService, _httpClient, $"api/v1/participant/activity/{activityId}{queryParams}", page, pageSize, true, cancellationToken))
         {
             yield return result;
         }
@@ -244,17 +244,17 @@ public class ParticipantEndpoint
                 return new Result<SingleValueBody>(false, null, "ContactId cannot be < 1", System.Net.HttpStatusCode.BadRequest);
             }
 
-            if (body.Group is not null && body.Group.Id != null && body.Group.TranslatedName != null)
+            if (body.Group?.Id == null && body.Group?.TranslatedName == null)
             {
                 return new Result<SingleValueBody>(false, null, "Group must be supplied with either 'id' or 'TranslatedName'", System.Net.HttpStatusCode.BadRequest);
             }
 
-            if (body.Type is not null && body.Type.Id != null && body.Type.Identifier != null)
+            if (body.Type?.Id == null && body.Type?.Identifier == null)
             {
                 return new Result<SingleValueBody>(false, null, "Type must be supplied with either 'id' or 'Identifier'", System.Net.HttpStatusCode.BadRequest);
             }
 
-            if (body.Role is not null && body.Role.Id != null && body.Role.Identifier != null)
+            if (body.Role?.Id == null && body.Role?.Identifier == null)
             {
                 return new Result<SingleValueBody>(false, null, "Role must be supplied with either 'id' or 'Identifier'", System.Net.HttpStatusCode.BadRequest);
             }
