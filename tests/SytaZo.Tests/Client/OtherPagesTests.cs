@@ -45,18 +45,21 @@ public class OtherPagesTests : ServerContext
         Assert.Equal("http://localhost/", Navigation.Uri);
     }
 
-    [Fact]
-    public void ExampleDialog_OpenedFromTheTestPage_ReportsOk()
+    [Theory]
+    [InlineData("Ok", "True")]
+    [InlineData("Cancel", "False")]
+    public void ExampleDialog_OpenedFromTheTestPage_ReportsTheChoice(string button, string value)
     {
         var providers = RenderMudProviders();
         var page = Render<ObvenorTest>();
 
         page.Find("button").Click();
         providers.WaitForAssertion(() => Assert.Equal("Ett värde i parameter 1", providers.Find(".mud-dialog input").GetAttribute("value")));
-        providers.FindAll(".mud-dialog button").Single(b => b.TextContent == "Ok").Click();
+        providers.FindAll(".mud-dialog button").Single(b => b.TextContent == button).Click();
 
-        page.WaitForAssertion(() => Assert.Equal("True", page.Find("input").GetAttribute("value")));
-        Assert.Empty(providers.FindAll(".mud-dialog"));
+        page.WaitForAssertion(() => Assert.Equal(value, page.Find("input").GetAttribute("value")));
+        providers.WaitForAssertion(() => Assert.Empty(providers.FindAll(".mud-dialog")));
+        Assert.False(Renderer.UnhandledException.IsCompleted);
     }
 
     [Fact]

@@ -40,7 +40,7 @@ public class ObvenorTest : TestBase
         };
         
         // LAGRAR DIALOG VALDATOR VARIABELN (PROPERTY) HÄR
-        _dialogWasSaved = await (await _dialogService.ShowAsync<ExampleDialog>("Titel", dialogParameters, dialogOptions)).GetReturnValueAsync<bool>();
+        _dialogWasSaved = await (await _dialogService.ShowAsync<ExampleDialog>("Titel", dialogParameters, dialogOptions)).GetReturnValueAsync<bool?>() == true;
 
     }
 
